@@ -218,26 +218,26 @@ namespace AlignCS
         /// <summary>
         /// These counts are set by hand, not taken from the arrays. They are public and writable.
         /// Lowering one hides every higher message of that language behind "?????". Raising one
-        /// above its array's length makes GetString throw. With every count at 218, numbers 218 and
-        /// up give the placeholder in all languages.
+        /// above its array's length makes GetString throw. Each count is its array's length, 209,
+        /// so numbers 209 and up give the placeholder in all languages.
         /// </summary>
-        public static int numberOfMessagesAR = 218;
-        public static int numberOfMessagesBN = 218;
-        public static int numberOfMessagesCN = 218;
-        public static int numberOfMessagesDE = 218;
-        public static int numberOfMessagesEN = 218;
-        public static int numberOfMessagesES = 218;
-        public static int numberOfMessagesFR = 218;
-        public static int numberOfMessagesHI = 218;
-        public static int numberOfMessagesHU = 218;
-        public static int numberOfMessagesIT = 218;
-        public static int numberOfMessagesJA = 218;
-        public static int numberOfMessagesMS = 218;
-        public static int numberOfMessagesNB = 218;
-        public static int numberOfMessagesNL = 218;
-        public static int numberOfMessagesPT = 218;
-        public static int numberOfMessagesRU = 218;
-        public static int numberOfMessagesSE = 218;
+        public static int numberOfMessagesAR = 209;
+        public static int numberOfMessagesBN = 209;
+        public static int numberOfMessagesCN = 209;
+        public static int numberOfMessagesDE = 209;
+        public static int numberOfMessagesEN = 209;
+        public static int numberOfMessagesES = 209;
+        public static int numberOfMessagesFR = 209;
+        public static int numberOfMessagesHI = 209;
+        public static int numberOfMessagesHU = 209;
+        public static int numberOfMessagesIT = 209;
+        public static int numberOfMessagesJA = 209;
+        public static int numberOfMessagesMS = 209;
+        public static int numberOfMessagesNB = 209;
+        public static int numberOfMessagesNL = 209;
+        public static int numberOfMessagesPT = 209;
+        public static int numberOfMessagesRU = 209;
+        public static int numberOfMessagesSE = 209;
         /// <summary>
         /// This value is not derived from languageList.Length. It matches the 17 codes listed below
         /// and must be changed together with them.

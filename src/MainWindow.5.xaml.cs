@@ -738,7 +738,7 @@ namespace AlignCS
                 if (br.BaseStream.Position != br.BaseStream.Length)
                 {
                     // Each stored tile is placed by moving a ball from the position of cell 144
-                    // into cell i without scoring. An empty cell is left untouched.
+                    // into cell i. An empty cell is left untouched.
                     field[i].Tile = br.ReadInt32();
                 }
                 else
@@ -748,7 +748,7 @@ namespace AlignCS
                 if (field[i].Tile != EMPTY)
                 {
                     flag = true;
-                    MoveBall(GetPos(144), GetPos(i), i, moveScore: false);
+                    MoveBall(GetPos(144), GetPos(i), i, false);
                 }
                 field[i].Marker = 0;
             }

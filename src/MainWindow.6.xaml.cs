@@ -20,6 +20,8 @@ namespace AlignCS
         #region fields
 
         public static LinesSet set = new LinesSet();
+        // The same settings object under the name that the board, setup and high-score code use.
+        public static LinesSet GameSettings { get { return set; } }
 
         #endregion fields
 

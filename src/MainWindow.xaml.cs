@@ -16,169 +16,6 @@ namespace AlignCS
 {
     public partial class MainWindow : Window
     {
-        internal Grid myGame;
-        internal Button menu;
-        internal Image menu11;
-        internal Button hofb;
-        internal Image menu13;
-        internal Button newb;
-        internal Image menu12;
-        internal Button stopb;
-        internal Image menu14;
-        internal Button helpb;
-        internal Image menu15;
-        internal Button licenseb;
-        internal Image menu16;
-        internal System.Windows.Shapes.Rectangle Board9A;
-        internal System.Windows.Shapes.Rectangle Board9B;
-        internal System.Windows.Shapes.Rectangle Board9C;
-        internal System.Windows.Shapes.Rectangle Board12A;
-        internal System.Windows.Shapes.Rectangle Board12B;
-        internal System.Windows.Shapes.Rectangle Board12C;
-        public TextBlock leftText;
-        public TextBlock infoText;
-        internal Canvas myCanvas;
-        public ListView hlpView;
-        internal Button backButtonhlp;
-        internal TextBlock HelpText1;
-        public Grid licView;
-        internal Button backButtonlic;
-        internal TextBlock LicenseText1;
-        internal Grid Setup;
-        internal Button backButtonmenu;
-        internal StackPanel sBoardSize;
-        public TextBlock PlayerSettingsLabel;
-        public ToggleButton sSize;
-        public TextBlock sMode;
-        public ComboBox scomboMode;
-        public ComboBoxItem sAlign;
-        public ComboBoxItem sGroup;
-        public ComboBoxItem sClassic;
-        public ComboBoxItem sJoker;
-        public TextBlock AlignLabel;
-        public ComboBox comboBox;
-        public ComboBoxItem vsAnim;
-        public ComboBoxItem sAnim;
-        public ComboBoxItem nAnim;
-        public ComboBoxItem fAnim;
-        public ComboBoxItem vfAnim;
-        public TextBlock LanguageLabel;
-        public ComboBox langBox;
-        internal ComboBoxItem EnglishItem;
-        internal ComboBoxItem AR;
-        internal ComboBoxItem BN;
-        internal ComboBoxItem CN;
-        internal ComboBoxItem DE;
-        internal ComboBoxItem ES;
-        internal ComboBoxItem FR;
-        internal ComboBoxItem HI;
-        internal ComboBoxItem HU;
-        internal ComboBoxItem IT;
-        internal ComboBoxItem JA;
-        internal ComboBoxItem MS;
-        internal ComboBoxItem NL;
-        internal ComboBoxItem NO;
-        internal ComboBoxItem PT;
-        internal ComboBoxItem RU;
-        internal ComboBoxItem SE;
-        public TextBlock setupTileset;
-        public ComboBox sPieces;
-        internal ComboBoxItem PieceItem0;
-        internal ComboBoxItem PieceItem1;
-        internal ComboBoxItem PieceItem2;
-        internal ComboBoxItem PieceItem3;
-        public CheckBox save;
-        public CheckBox mouskb;
-        public TextBlock MouseLabel;
-        internal System.Windows.Documents.Hyperlink hyperlink;
-        internal TextBlock productLink;
-        internal TextBlock version;
-        internal Grid dlg;
-        internal Grid playerNameDlg;
-        internal System.Windows.Shapes.Rectangle rectangle2;
-        internal TextBlock textBlock;
-        internal TextBox textBox;
-        internal Button button2;
-        internal Button button1;
-        internal Grid HofDlg;
-        internal System.Windows.Shapes.Rectangle rectangle3;
-        internal TextBlock Rank;
-        internal TextBlock name;
-        internal TextBlock Time;
-        internal TextBlock Mode;
-        internal TextBlock Score;
-        internal TextBlock Date;
-        internal CheckBox Rank1;
-        internal TextBlock Name1;
-        internal TextBlock Time1;
-        internal TextBlock Mode1;
-        internal TextBlock Score1;
-        internal TextBlock Date1;
-        internal CheckBox Rank2;
-        internal TextBlock Name2;
-        internal TextBlock Time2;
-        internal TextBlock Mode2;
-        internal TextBlock Score2;
-        internal TextBlock Date2;
-        internal CheckBox Rank3;
-        internal TextBlock Name3;
-        internal TextBlock Time3;
-        internal TextBlock Mode3;
-        internal TextBlock Score3;
-        internal TextBlock Date3;
-        internal CheckBox Rank4;
-        internal TextBlock Name4;
-        internal TextBlock Time4;
-        internal TextBlock Mode4;
-        internal TextBlock Score4;
-        internal TextBlock Date4;
-        internal CheckBox Rank5;
-        internal TextBlock Name5;
-        internal TextBlock Time5;
-        internal TextBlock Mode5;
-        internal TextBlock Score5;
-        internal TextBlock Date5;
-        internal CheckBox Rank6;
-        internal TextBlock Name6;
-        internal TextBlock Time6;
-        internal TextBlock Mode6;
-        internal TextBlock Score6;
-        internal TextBlock Date6;
-        internal CheckBox Rank7;
-        internal TextBlock Name7;
-        internal TextBlock Time7;
-        internal TextBlock Mode7;
-        internal TextBlock Score7;
-        internal TextBlock Date7;
-        internal CheckBox Rank8;
-        internal TextBlock Name8;
-        internal TextBlock Time8;
-        internal TextBlock Mode8;
-        internal TextBlock Score8;
-        internal TextBlock Date8;
-        internal CheckBox Rank9;
-        internal TextBlock Name9;
-        internal TextBlock Time9;
-        internal TextBlock Mode9;
-        internal TextBlock Score9;
-        internal TextBlock Date9;
-        internal CheckBox Rank10;
-        internal TextBlock Name10;
-        internal TextBlock Time10;
-        internal TextBlock Mode10;
-        internal TextBlock Score10;
-        internal TextBlock Date10;
-        internal TextBlock Name11;
-        internal TextBlock Time11;
-        internal TextBlock Mode11;
-        internal TextBlock Score11;
-        internal TextBlock Date11;
-        internal Button hofOk;
-        internal Button hofDelete;
-        internal TextBlock textBlock1;
-        internal Grid splash;
-        internal TextBlock splashtext;
-
         public System.Windows.Media.ImageBrush[] brush = new ImageBrush[8];
         public static int _x_tiles;
         public static int _y_tiles;
@@ -192,11 +29,6 @@ namespace AlignCS
         private int GO_B = 6;
         private int GO_BALL = 7;
 
-        private struct Waypoints
-        {
-            public int x { get; set; }
-            public int y { get; set; }
-        }
         private Waypoints[] MoveWaypoints;
         private int animmax;
         private int mark_ord = -1;
@@ -204,12 +36,6 @@ namespace AlignCS
         private int[] freeList = new int[12 * 12];
         private int[] freeColorList = new int[12 * 12];
 
-        class MoveRecord
-        {
-            public int x { get; set; }
-            public int y { get; set; }
-            public int col { get; set; }
-        }
         MoveRecord link;
         private bool busy = false;
         private bool menubusy = false;
@@ -779,12 +605,6 @@ namespace AlignCS
             }
         }
 
-        class DisCurs
-        {
-            public int X { get; set; }
-            public int Y { get; set; }
-        }
-
         /// <summary>
         /// Prepares the board. With changeSize, the existing rectangles are reused and taken off
         /// the canvas before being added again, because the canvas would reject an element added
@@ -938,12 +758,6 @@ namespace AlignCS
         int X_tiles() => _x_tiles;
         int Y_tiles() => _y_tiles;
 
-
-        public class BdPos
-        {
-            public int Tile { get; set; }
-            public int Marker { get; set; }
-        }
 
         private int GetField(int Ord)
         {
