@@ -708,6 +708,8 @@ namespace AlignCS
 			{
 				TileColor[i] = 1 + i;
 			}
+			// The board exists only from here on, so a resize can draw it.
+			SizeChanged += Window_SizeChanged;
 		}
 
 		/// <summary>

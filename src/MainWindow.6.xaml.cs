@@ -9,7 +9,9 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
+using System.Windows.Media;
 using System.Windows.Media.Animation;
+using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 
@@ -202,7 +204,6 @@ namespace AlignCS
 
         public void InitializeComponent()
         {
-            SizeChanged += Window_SizeChanged;
             Closing += Window_Closing;
             KeyUp += KeyUpEventHanlder;
 
@@ -212,35 +213,37 @@ namespace AlignCS
             // plateau de jeu
             myGame = new Grid();
             root.Children.Add(myGame);
+            // Blank placeholder face for the menu and back buttons; their tooltips name them.
+            ImageSource blank = new BitmapImage(new Uri("pack://application:,,,/Assets/placeholder.png", UriKind.Absolute));
             StackPanel menuBar = new StackPanel { Orientation = Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Top };
             myGame.Children.Add(menuBar);
 
-            menu11 = new Image();
+            menu11 = new Image { Source = blank };
             menu = new Button { Content = menu11 };
             menu.Click += Menu_PointerPressed;
             menuBar.Children.Add(menu);
 
-            menu13 = new Image();
+            menu13 = new Image { Source = blank };
             hofb = new Button { Content = menu13 };
             hofb.Click += Hof_PointerPressed;
             menuBar.Children.Add(hofb);
 
-            menu12 = new Image();
+            menu12 = new Image { Source = blank };
             newb = new Button { Content = menu12 };
             newb.Click += New_PointerPressed;
             menuBar.Children.Add(newb);
 
-            menu14 = new Image();
+            menu14 = new Image { Source = blank };
             stopb = new Button { Content = menu14 };
             stopb.Click += Testb_PointerPressed;
             menuBar.Children.Add(stopb);
 
-            menu15 = new Image();
+            menu15 = new Image { Source = blank };
             helpb = new Button { Content = menu15 };
             helpb.Click += Helpb_PointerPressed;
             menuBar.Children.Add(helpb);
 
-            menu16 = new Image();
+            menu16 = new Image { Source = blank };
             licenseb = new Button { Content = menu16 };
             licenseb.Click += Licenseb_PointerPressed;
             menuBar.Children.Add(licenseb);
@@ -269,7 +272,7 @@ namespace AlignCS
             hlpView = new ListView { Visibility = Visibility.Collapsed };
             hlpView.MouseLeftButtonDown += HideLicense;
             root.Children.Add(hlpView);
-            backButtonhlp = new Button();
+            backButtonhlp = new Button { Content = new Image { Source = blank } };
             backButtonhlp.Click += BackButton_Tapped;
             hlpView.Items.Add(backButtonhlp);
             HelpText1 = new TextBlock { TextWrapping = TextWrapping.Wrap };
@@ -282,7 +285,7 @@ namespace AlignCS
             root.Children.Add(licView);
             StackPanel licPanel = new StackPanel();
             licView.Children.Add(licPanel);
-            backButtonlic = new Button();
+            backButtonlic = new Button { Content = new Image { Source = blank } };
             backButtonlic.Click += BackButton_Tapped;
             licPanel.Children.Add(backButtonlic);
             LicenseText1 = new TextBlock { TextWrapping = TextWrapping.Wrap };
@@ -293,7 +296,7 @@ namespace AlignCS
             root.Children.Add(Setup);
             StackPanel setupPanel = new StackPanel();
             Setup.Children.Add(setupPanel);
-            backButtonmenu = new Button();
+            backButtonmenu = new Button { Content = new Image { Source = blank } };
             backButtonmenu.Click += BackButton_Tapped;
             setupPanel.Children.Add(backButtonmenu);
             sBoardSize = new StackPanel();
@@ -379,6 +382,7 @@ namespace AlignCS
             productLink = new TextBlock();
             sBoardSize.Children.Add(productLink);
             version = new TextBlock();
+            version.SetBinding(TextBlock.TextProperty, "Version");
             sBoardSize.Children.Add(version);
 
             // saisie du nom du joueur
@@ -446,6 +450,7 @@ namespace AlignCS
             splash = new Grid();
             root.Children.Add(splash);
             splashtext = new TextBlock();
+            splashtext.SetBinding(TextBlock.TextProperty, "SplashVersion");
             splash.Children.Add(splashtext);
         }
 
