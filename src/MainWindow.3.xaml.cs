@@ -817,6 +817,7 @@ namespace AlignCS
 					Board9C.HorizontalAlignment = HorizontalAlignment.Left;
 					Board9C.Visibility = Visibility.Visible;
 
+					Board9B.Visibility = Visibility.Hidden;
 					Board12B.Visibility = Visibility.Hidden;
 					Board12C.Visibility = Visibility.Hidden;
 				}
@@ -858,6 +859,7 @@ namespace AlignCS
 					Board12B.Visibility = Visibility.Visible;
 
 					Board9B.Visibility = Visibility.Hidden;
+					Board9C.Visibility = Visibility.Hidden;
 
 					Board12C.Visibility = Visibility.Hidden;
 				}
@@ -877,6 +879,7 @@ namespace AlignCS
 					Board12C.HorizontalAlignment = HorizontalAlignment.Left;
 					Board12C.Visibility = Visibility.Visible;
 
+					Board9B.Visibility = Visibility.Hidden;
 					Board9C.Visibility = Visibility.Hidden;
 					Board12B.Visibility = Visibility.Hidden;
 				}

@@ -215,58 +215,62 @@ namespace AlignCS
             root.Children.Add(myGame);
             // Blank placeholder face for the menu and back buttons; their tooltips name them.
             ImageSource blank = new BitmapImage(new Uri("pack://application:,,,/Assets/placeholder.png", UriKind.Absolute));
-            StackPanel menuBar = new StackPanel { Orientation = Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Top };
-            myGame.Children.Add(menuBar);
+            // The menu stands at the right edge, clear of the board, and is added after the canvas
+            // so that it lies above it. Its buttons take no keyboard focus, so that Space and the
+            // arrows keep acting on the board cursor after a click on the menu.
+            StackPanel menuBar = new StackPanel { Orientation = Orientation.Vertical, HorizontalAlignment = HorizontalAlignment.Right };
 
             menu11 = new Image { Source = blank };
-            menu = new Button { Content = menu11 };
+            menu = new Button { Content = menu11, Focusable = false };
             menu.Click += Menu_PointerPressed;
             menuBar.Children.Add(menu);
 
             menu13 = new Image { Source = blank };
-            hofb = new Button { Content = menu13 };
+            hofb = new Button { Content = menu13, Focusable = false };
             hofb.Click += Hof_PointerPressed;
             menuBar.Children.Add(hofb);
 
             menu12 = new Image { Source = blank };
-            newb = new Button { Content = menu12 };
+            newb = new Button { Content = menu12, Focusable = false };
             newb.Click += New_PointerPressed;
             menuBar.Children.Add(newb);
 
             menu14 = new Image { Source = blank };
-            stopb = new Button { Content = menu14 };
+            stopb = new Button { Content = menu14, Focusable = false };
             stopb.Click += Testb_PointerPressed;
             menuBar.Children.Add(stopb);
 
             menu15 = new Image { Source = blank };
-            helpb = new Button { Content = menu15 };
+            helpb = new Button { Content = menu15, Focusable = false };
             helpb.Click += Helpb_PointerPressed;
             menuBar.Children.Add(helpb);
 
             menu16 = new Image { Source = blank };
-            licenseb = new Button { Content = menu16 };
+            licenseb = new Button { Content = menu16, Focusable = false };
             licenseb.Click += Licenseb_PointerPressed;
             menuBar.Children.Add(licenseb);
 
-            Board9A = new Rectangle();
+            Board9A = new Rectangle { Name = "Board9A", Fill = Brushes.LightGray };
             myGame.Children.Add(Board9A);
-            Board9B = new Rectangle();
+            Board9B = new Rectangle { Name = "Board9B", Fill = Brushes.LightGray };
             myGame.Children.Add(Board9B);
-            Board9C = new Rectangle();
+            Board9C = new Rectangle { Name = "Board9C", Fill = Brushes.LightGray };
             myGame.Children.Add(Board9C);
-            Board12A = new Rectangle();
+            Board12A = new Rectangle { Name = "Board12A", Fill = Brushes.LightGray };
             myGame.Children.Add(Board12A);
-            Board12B = new Rectangle();
+            Board12B = new Rectangle { Name = "Board12B", Fill = Brushes.LightGray };
             myGame.Children.Add(Board12B);
-            Board12C = new Rectangle();
+            Board12C = new Rectangle { Name = "Board12C", Fill = Brushes.LightGray };
             myGame.Children.Add(Board12C);
 
-            leftText = new TextBlock();
+            // The texts stand at the bottom, below the board, so that they take no click meant for it.
+            leftText = new TextBlock { VerticalAlignment = VerticalAlignment.Bottom, HorizontalAlignment = HorizontalAlignment.Left };
             myGame.Children.Add(leftText);
-            infoText = new TextBlock();
+            infoText = new TextBlock { VerticalAlignment = VerticalAlignment.Bottom, HorizontalAlignment = HorizontalAlignment.Right };
             myGame.Children.Add(infoText);
             myCanvas = new Canvas();
             myGame.Children.Add(myCanvas);
+            myGame.Children.Add(menuBar);
 
             // aide
             hlpView = new ListView { Visibility = Visibility.Collapsed };
