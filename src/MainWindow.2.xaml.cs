@@ -415,7 +415,7 @@ namespace AlignCS
                         // nothing, stop placing balls.
                         if (freeCount < 1)
                         {
-                            Del5Balls();
+                            await Del5Balls();
 
                             GetFree();
                         }
@@ -464,7 +464,7 @@ namespace AlignCS
 
                     if (freeCount < 1)
                     {
-                        Del5Balls();
+                        await Del5Balls();
 
                         GetFree();
                     }
@@ -488,7 +488,7 @@ namespace AlignCS
 
                                 if (freeCount < 1)
                                 {
-                                    Del5Balls();
+                                    await Del5Balls();
 
                                     GetFree();
                                 }
@@ -565,7 +565,7 @@ namespace AlignCS
 
                     if (freeCount < 1)
                     {
-                        Del5Balls();
+                        await Del5Balls();
 
                         GetFree();
                     }
@@ -587,7 +587,7 @@ namespace AlignCS
 
                                 if (freeCount < 1)
                                 {
-                                    Del5Balls();
+                                    await Del5Balls();
 
                                     GetFree();
                                 }

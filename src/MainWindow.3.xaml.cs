@@ -17,7 +17,7 @@ namespace AlignCS
 		/// least five cells were marked. The count is kept in deletedBalls even when it is below
 		/// five.
 		/// </summary>
-		private async void Del5Balls()
+		private async Task Del5Balls()
 		{
 			int i;
 			int N = 5;

@@ -697,7 +697,7 @@ namespace AlignCS
                             UpdateField(prevx, prevy);
                             await Task.Delay(TimeSpan.FromMilliseconds(GetDelay() / 4));
                         }
-                        Del5Balls();
+                        await Del5Balls();
                         // New balls arrive only when the move cleared nothing. A move that
                         // completes a line gives the player a free turn.
                         if (deletedBalls == 0)
@@ -711,7 +711,7 @@ namespace AlignCS
                             // balls are shown.
                             if (ballput)
                             {
-                                Del5Balls();
+                                await Del5Balls();
                                 // Placing the new balls can complete lines too, so they are
                                 // cleared before the free-cell count decides whether the game is
                                 // blocked.

@@ -392,7 +392,7 @@ namespace AlignCS
                                                 // New balls are placed only when the move completed
                                                 // no line. A move that clears balls gives the player
                                                 // another turn without new balls.
-                                                Del5Balls();
+                                                await Del5Balls();
                                                 if (deletedBalls == 0)
                                                 {
                                                     GetFree();
@@ -403,7 +403,7 @@ namespace AlignCS
                                                     // free cell remains after placing them.
                                                     if (ballput == true)
                                                     {
-                                                        Del5Balls();
+                                                        await Del5Balls();
                                                         if (GetFree() == 0)
                                                         {
                                                             for (int i = 0; i < nbCount; i++)
