@@ -1002,6 +1002,7 @@ namespace AlignCS
                 {
                     NextBalls[i] = TileColor[rnd.Next(NUMCOLOR)];
                 }
+                UpdateFieldScale(144 + i, 1);
             }
 
             ClearStarttime();
