@@ -415,7 +415,7 @@ namespace AlignCS
             // tableau des scores
             HofDlg = new Grid { Visibility = Visibility.Collapsed };
             root.Children.Add(HofDlg);
-            rectangle3 = new Rectangle();
+            rectangle3 = new Rectangle { Fill = Brushes.White };
             HofDlg.Children.Add(rectangle3);
             StackPanel hofPanel = new StackPanel();
             HofDlg.Children.Add(hofPanel);
