@@ -263,7 +263,8 @@ namespace AlignCS
             Board12C = new Rectangle { Name = "Board12C", Fill = Brushes.LightGray };
             myGame.Children.Add(Board12C);
 
-            // The texts stand at the bottom, below the board, so that they take no click meant for it.
+            // The texts stand at the bottom, below the board, so that they take no click meant for
+            // it.
             leftText = new TextBlock { VerticalAlignment = VerticalAlignment.Bottom, HorizontalAlignment = HorizontalAlignment.Left };
             myGame.Children.Add(leftText);
             infoText = new TextBlock { VerticalAlignment = VerticalAlignment.Bottom, HorizontalAlignment = HorizontalAlignment.Right };
