@@ -499,6 +499,7 @@ namespace AlignCS
                                 int y = ball / X_tiles();
 
                                 SetField(x, y, NextBalls[i]);
+                                GetFree();
 
                                 myCanvas.Children.Remove(myBoard[144 + i]);
                                 try
@@ -598,6 +599,7 @@ namespace AlignCS
                                     int y = ball / X_tiles();
 
                                     SetField(x, y, NextBalls[i]);
+                                    GetFree();
 
                                     myCanvas.Children.Remove(myBoard[144 + i]);
                                     try

@@ -914,10 +914,10 @@ namespace AlignCS
             {
                 return 2;
             }
-            // For game modes below 2, nbCount grows with Starttime: 3 up to 120, 4 above 120, 5
+            // For game modes below 3, nbCount grows with Starttime: 3 up to 120, 4 above 120, 5
             // above 240, 6 above 360 and 7 above 480. For example, a Starttime of 300 gives 5.
-            // Modes 2 and above always use 3.
-            if (set.gameMode < 2)
+            // Modes 3 and above always use 3.
+            if (set.gameMode < 3)
             {
                 nbCount = 3;
                 if (Starttime > 120)
