@@ -50,6 +50,13 @@ namespace AlignCS
 					highScoreFocusItem = item + 1;
 					ShowHighscore(item + 1);
 				}
+				else
+				{
+					// An empty name stores nothing: the name dialog closes as after Cancel.
+					playerNameDlg.Visibility = Visibility.Collapsed;
+					dlg.Visibility = Visibility.Collapsed;
+					PauseTimer = false;
+				}
 				HsCount++;
 				WriteHighScores();
 			}

@@ -429,6 +429,7 @@ namespace AlignCS
         /// </summary>
         private void Size_toggled(object sender, RoutedEventArgs e)
         {
+            if (GameSettings.size == (sSize.IsChecked == true ? 12 : 9)) return;
             if (sSize.IsChecked == true)
             {
                 GameSettings.size = 12;

@@ -339,23 +339,23 @@ namespace AlignCS
             sBoardSize.Children.Add(LanguageLabel);
             langBox = new ComboBox();
             langBox.SelectionChanged += LangSel;
-            langBox.Items.Add(EnglishItem = new ComboBoxItem());
-            langBox.Items.Add(AR = new ComboBoxItem());
-            langBox.Items.Add(BN = new ComboBoxItem());
-            langBox.Items.Add(CN = new ComboBoxItem());
-            langBox.Items.Add(DE = new ComboBoxItem());
-            langBox.Items.Add(ES = new ComboBoxItem());
-            langBox.Items.Add(FR = new ComboBoxItem());
-            langBox.Items.Add(HI = new ComboBoxItem());
-            langBox.Items.Add(HU = new ComboBoxItem());
-            langBox.Items.Add(IT = new ComboBoxItem());
-            langBox.Items.Add(JA = new ComboBoxItem());
-            langBox.Items.Add(MS = new ComboBoxItem());
-            langBox.Items.Add(NL = new ComboBoxItem());
-            langBox.Items.Add(NO = new ComboBoxItem());
-            langBox.Items.Add(PT = new ComboBoxItem());
-            langBox.Items.Add(RU = new ComboBoxItem());
-            langBox.Items.Add(SE = new ComboBoxItem());
+            langBox.Items.Add(EnglishItem = new ComboBoxItem { Content = "English" });
+            langBox.Items.Add(AR = new ComboBoxItem { Content = "العربية" });
+            langBox.Items.Add(BN = new ComboBoxItem { Content = "বাংলা" });
+            langBox.Items.Add(CN = new ComboBoxItem { Content = "中文" });
+            langBox.Items.Add(DE = new ComboBoxItem { Content = "Deutsch" });
+            langBox.Items.Add(ES = new ComboBoxItem { Content = "Español" });
+            langBox.Items.Add(FR = new ComboBoxItem { Content = "Français" });
+            langBox.Items.Add(HI = new ComboBoxItem { Content = "हिन्दी" });
+            langBox.Items.Add(HU = new ComboBoxItem { Content = "Magyar" });
+            langBox.Items.Add(IT = new ComboBoxItem { Content = "Italiano" });
+            langBox.Items.Add(JA = new ComboBoxItem { Content = "日本語" });
+            langBox.Items.Add(MS = new ComboBoxItem { Content = "Bahasa Melayu" });
+            langBox.Items.Add(NL = new ComboBoxItem { Content = "Nederlands" });
+            langBox.Items.Add(NO = new ComboBoxItem { Content = "Norsk bokmål" });
+            langBox.Items.Add(PT = new ComboBoxItem { Content = "Português" });
+            langBox.Items.Add(RU = new ComboBoxItem { Content = "Русский" });
+            langBox.Items.Add(SE = new ComboBoxItem { Content = "Svenska" });
             sBoardSize.Children.Add(langBox);
 
             setupTileset = new TextBlock();
@@ -393,7 +393,7 @@ namespace AlignCS
             // saisie du nom du joueur
             dlg = new Grid { Visibility = Visibility.Collapsed };
             root.Children.Add(dlg);
-            playerNameDlg = new Grid();
+            playerNameDlg = new Grid { Visibility = Visibility.Collapsed };
             dlg.Children.Add(playerNameDlg);
             rectangle2 = new Rectangle();
             playerNameDlg.Children.Add(rectangle2);
@@ -829,7 +829,8 @@ namespace AlignCS
             {
                 set.mouseKeyboard = false;
                 Properties.Settings.Default.mouseKeyboard = false;
-                disCursRect.Visibility = Visibility.Collapsed;
+                if (disCursRect != null)
+                    disCursRect.Visibility = Visibility.Collapsed;
                 Properties.Settings.Default.Save();
             }
         }
