@@ -848,6 +848,7 @@ namespace AlignCS
 
             mark_x = -1;           // distinction between click  
             mark_ord = -1;         // mark a selected ball    
+            isAnimated = false;
 
             int x;
             int max_x = _x_tiles * _y_tiles;
@@ -947,6 +948,7 @@ namespace AlignCS
 
             mark_x = -1;           // distinction between click  
             mark_ord = -1;          // mark a selected ball       
+            isAnimated = false;
             int x;
             int max_x = _x_tiles * _y_tiles;
             x = 0;

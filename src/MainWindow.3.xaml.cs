@@ -709,7 +709,7 @@ namespace AlignCS
 				TileColor[i] = 1 + i;
 			}
 			// The board exists only from here on, so a resize can draw it.
-			SizeChanged += Window_SizeChanged;
+			myCanvas.SizeChanged += Window_SizeChanged;
 		}
 
 		/// <summary>
@@ -1108,6 +1108,9 @@ namespace AlignCS
 				}
 			}
 
+			// A finished MoveCurs animation keeps holding Left and Top; drop it so the new place shows.
+			p.BeginAnimation(Canvas.LeftProperty, null);
+			p.BeginAnimation(Canvas.TopProperty, null);
 			Canvas.SetLeft(p, _dx_tile*x + offsetX + _dx_tile/2 - (int)(_dx_tile*scale/2));
 			Canvas.SetTop(p, _dx_tile*y + offsetY + _dx_tile/2 - (int)(_dx_tile*scale/2));
 			return;

@@ -491,7 +491,7 @@ namespace AlignCS
         private void KeyUpEventHanlder(object sender, KeyEventArgs e)
         {
             // Keys are ignored while the game grid is hidden.
-            if (myGame.Visibility == Visibility.Collapsed)
+            if (myGame.Visibility != Visibility.Visible)
             {
                 return;
             }
@@ -624,7 +624,7 @@ namespace AlignCS
                         MoveCurs(prev, dest);
                     }
                 }
-                if (e.Key == Key.Space)
+                if (e.Key == Key.Space && !busy)
                 {
                     // Space acts like a left click on the cell under the cursor. This index uses
                     // X_tiles() as the row width, while cursor placement uses set.size.
