@@ -1108,7 +1108,8 @@ namespace AlignCS
 				}
 			}
 
-			// A finished MoveCurs animation keeps holding Left and Top; drop it so the new place shows.
+			// A finished MoveCurs animation keeps holding Left and Top; drop it so the new place
+			// shows.
 			p.BeginAnimation(Canvas.LeftProperty, null);
 			p.BeginAnimation(Canvas.TopProperty, null);
 			Canvas.SetLeft(p, _dx_tile*x + offsetX + _dx_tile/2 - (int)(_dx_tile*scale/2));
