@@ -21,10 +21,8 @@ namespace AlignCS
 			HsCount = ReadHighScores();
 			highscore[10].seconds = GetTimeForGame();
 			highscore[10].mode = GameSettings.gameMode;
-			// DateTime.ToString() adds a time-of-day part, so only the first 10 characters are
-			// kept.
-			highscore[10].date = DateTime.Today.Date.ToString();
-			highscore[10].date = highscore[10].date.Substring(0, 10);
+			// The culture's short date has no time-of-day part, whatever its length.
+			highscore[10].date = DateTime.Today.Date.ToShortDateString();
 			highscore[10].basepoints = score;
 		
     		// Names are cut to at most 38 characters before they are stored and shown.
@@ -236,9 +234,8 @@ namespace AlignCS
 		}
 
 		/// <summary>
-		/// Rates a stored entry with its own points and seconds. Board size and mode are taken from
-		/// the current GameSettings, not from the entry, so a displayed score follows the current
-		/// settings.
+		/// Rates a stored entry with its own points, seconds and mode. The entry holds no board
+		/// size, so that is taken from the current GameSettings.
 		/// </summary>
 		public int GetScore(HighScore hs)
 		{
@@ -249,7 +246,7 @@ namespace AlignCS
 			s = (int)((((double)(hs.basepoints)/(double)hs.seconds) + 1) * hs.basepoints / 13.0);
 			if (GameSettings.size > 12)
 				s = (int)(hs.basepoints / 2.3);
-			switch (GameSettings.gameMode)
+			switch (hs.mode)
 			{
 				case 2: s = 2 * s; break;
 				case 4: s = 3 * s; break;
@@ -762,7 +759,7 @@ namespace AlignCS
 				// Strings 90 and 91 come from the localized table. The second is formatted with
 				// hours, total minutes and seconds of the candidate's time.
 				textBlock1.Text = LinesNLS.GetString(90, LinesNLS.curLanguage) + "  " +
-					String.Format(LinesNLS.GetString(91, LinesNLS.curLanguage), highscore[10].seconds / 3600, highscore[10].seconds / 60, highscore[10].seconds % 60);
+					String.Format(LinesNLS.GetString(91, LinesNLS.curLanguage), highscore[10].seconds / 3600, highscore[10].seconds / 60 % 60, highscore[10].seconds % 60);
 			}
 			// Focus goes to OK so the dialog can be dismissed from the keyboard.
 			hofOk.Focus();

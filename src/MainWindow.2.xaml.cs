@@ -286,6 +286,7 @@ namespace AlignCS
                     if (GetField(j, i + 1) == color)
                     {
                         freeColorList[freeColorCount++] = pos;
+                        continue;
                     }
 
                     if (j > 0 && GetField(j - 1, i + 1) == color)
@@ -377,6 +378,7 @@ namespace AlignCS
                     )
                     {
                         freeColorList[freeColorCount++] = pos;
+                        continue;
                     }
 
                     if (j > 1
@@ -483,7 +485,7 @@ namespace AlignCS
                                 int ball = freeColorList[currBall];
                                 freeColorList[currBall] = freeColorList[freeColorCount];
 
-                                //recheck, a completly new set of free balls may be available, may cause doubling
+                                //recheck, a completly new set of free balls may be available
                                 GetFree();
 
                                 if (freeCount < 1)
@@ -583,7 +585,7 @@ namespace AlignCS
                                     int ball = freeColorList[currBall];
                                     freeColorList[currBall] = freeColorList[freeColorCount];
 
-                                //recheck, a completly new set of free balls may be available, may cause doubling
+                                //recheck, a completly new set of free balls may be available
                                 GetFree();
 
                                 if (freeCount < 1)

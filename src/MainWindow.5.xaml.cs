@@ -592,7 +592,7 @@ namespace AlignCS
                 // size 14 and shows the strings numbered 90 and 91, formatted with slot 10's time.
                 textBlock1.FontWeight = FontWeights.Bold;
                 textBlock1.FontSize = 14.0;
-                textBlock1.Text = LinesNLS.GetString(90, LinesNLS.curLanguage) + "  " + string.Format(LinesNLS.GetString(91, LinesNLS.curLanguage), highscore[10].seconds / 3600, highscore[10].seconds / 60, highscore[10].seconds % 60);
+                textBlock1.Text = LinesNLS.GetString(90, LinesNLS.curLanguage) + "  " + string.Format(LinesNLS.GetString(91, LinesNLS.curLanguage), highscore[10].seconds / 3600, highscore[10].seconds / 60 % 60, highscore[10].seconds % 60);
             }
         }
 
@@ -669,7 +669,7 @@ namespace AlignCS
             BinaryReader br;
             try
             {
-                br = new BinaryReader(new FileStream(Filename, FileMode.Open));
+                br = new BinaryReader(new MemoryStream(File.ReadAllBytes(Filename)));
             }
             catch
             {
@@ -941,8 +941,8 @@ namespace AlignCS
             {
                 nbCount = 3;
             }
-            // The reader is closed only on this success path. A failure while closing is ignored
-            // because the data has already been read.
+            // The file was read whole and released when it was opened, so an early return holds
+            // no handle. A failure while closing is ignored because the data has already been read.
             try
             {
                 br.Close();
