@@ -757,7 +757,7 @@ namespace AlignCS
 				textBlock1.FontWeight = FontWeights.Bold;
 				textBlock1.FontSize = 14;
 				// Strings 90 and 91 come from the localized table. The second is formatted with
-				// hours, total minutes and seconds of the candidate's time.
+				// hours, minutes and seconds of the candidate's time.
 				textBlock1.Text = LinesNLS.GetString(90, LinesNLS.curLanguage) + "  " +
 					String.Format(LinesNLS.GetString(91, LinesNLS.curLanguage), highscore[10].seconds / 3600, highscore[10].seconds / 60 % 60, highscore[10].seconds % 60);
 			}
