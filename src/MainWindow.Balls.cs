@@ -407,7 +407,7 @@ namespace AlignCS
 
             Random rnd2 = new Random();
 
-            switch (set.gameMode)
+            switch (GameSettings.gameMode)
             {
                 case 3:
                 case 4:
@@ -670,7 +670,7 @@ namespace AlignCS
             {
                 for (int i = 0; i < nbCount; i++)
                 {
-                    if (set.gameMode != 4)
+                    if (GameSettings.gameMode != 4)
                     {
                         // Modes other than 4 draw from the first NUMCOLOR - 1 colours, while mode
                         // 4 uses all NUMCOLOR.
@@ -696,7 +696,7 @@ namespace AlignCS
             int x = 0, y = 0;
             int dx, dy;
 
-            if (set.IsMobile == true)
+            if (GameSettings.IsMobile == true)
             {
                 dx = 10;
                 dy = 0;
@@ -707,32 +707,32 @@ namespace AlignCS
                 dy = 10;
             }
 
-            if (place < set.size* set.size)
+            if (place < GameSettings.size* GameSettings.size)
             {
-                // Example on desktop with set.size 9 and place 20: x 2 and y 2 give (2 * tile +
-                // 10, 2 * tile + 10).
-                x = place % set.size;
-                y = place / set.size;
+                // Example on desktop with GameSettings.size 9 and place 20: x 2 and y 2 give
+                // (2 * tile + 10, 2 * tile + 10).
+                x = place % GameSettings.size;
+                y = place / GameSettings.size;
             }
             else
                 if (place > 143 && place < MAXRECT)
             {
-                if (set.IsMobile == true)
+                if (GameSettings.IsMobile == true)
                 {
                     // For preview slots x and y stay 0, so dx and dy alone give the position. Each
                     // slot sits one tile further along than the previous one.
                     dx = 50 + _dx_tile * (place - 144);
-                    dy = _dx_tile * (set.size + 1);
+                    dy = _dx_tile * (GameSettings.size + 1);
                 }
                 else if (myCanvas.ActualWidth > myCanvas.ActualHeight)
                 {
-                    dx = 10 + _dx_tile * (set.size + 1);
+                    dx = 10 + _dx_tile * (GameSettings.size + 1);
                     dy = 50 + _dx_tile * (place - 144);
                 }
                 else
                 {
                     dx = 50 + _dx_tile * (place - 144);
-                    dy = 10 + _dx_tile * (set.size + 1);
+                    dy = 10 + _dx_tile * (GameSettings.size + 1);
                 }
             }
             return new Point { X = _dx_tile * x + dx, Y = _dx_tile * y + dy };
@@ -857,7 +857,7 @@ namespace AlignCS
             bool isEmpty;
 
             // Load From File
-            if (set.save == true)
+            if (GameSettings.save == true)
             {
 
                 string filename = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\" + "DEFLINE.LIN";
@@ -910,7 +910,7 @@ namespace AlignCS
             for (int i = 0; i < nbCount; i++)
             {
 
-                if (set.gameMode != 4)
+                if (GameSettings.gameMode != 4)
                 {
                     NextBalls[i] = TileColor[rnd.Next(NUMCOLOR - 1)];
                 }
@@ -984,7 +984,7 @@ namespace AlignCS
 
             for (int i = 0; i < nbCount; i++)
             {
-                if (set.gameMode != 4)
+                if (GameSettings.gameMode != 4)
                 {
                     NextBalls[i] = TileColor[rnd.Next(NUMCOLOR - 1)];
                 }
@@ -1000,7 +1000,7 @@ namespace AlignCS
 
             for (int i = 0; i < nbCount; i++)
             {
-                if (set.gameMode != 4)
+                if (GameSettings.gameMode != 4)
                 {
                     NextBalls[i] = TileColor[rnd.Next(NUMCOLOR - 1)];
                 }

@@ -21,9 +21,7 @@ namespace AlignCS
     {
         #region fields
 
-        public static LinesSet set = new LinesSet();
-        // The same settings object under the name that the board, setup and high-score code use.
-        public static LinesSet GameSettings { get { return set; } }
+        public static LinesSet GameSettings = new LinesSet();
 
         #endregion fields
 
@@ -500,24 +498,24 @@ namespace AlignCS
             if (disCursRect == null)
             {
                 Draw_board();
-                myDisCurs.X = set.size / 2;
-                myDisCurs.Y = set.size / 2;
+                myDisCurs.X = GameSettings.size / 2;
+                myDisCurs.Y = GameSettings.size / 2;
             }
             // Insert toggles keyboard play. The checkbox, the game setting and the saved setting
             // are kept in step, and the change is saved straight away.
             if (e.Key == Key.Insert)
             {
-                if (set.mouseKeyboard)
+                if (GameSettings.mouseKeyboard)
                 {
                     mouskb.IsChecked = false;
-                    set.mouseKeyboard = false;
+                    GameSettings.mouseKeyboard = false;
                     Properties.Settings.Default.mouseKeyboard = false;
                     disCursRect.Visibility = Visibility.Collapsed;
                 }
                 else
                 {
                     mouskb.IsChecked = true;
-                    set.mouseKeyboard = true;
+                    GameSettings.mouseKeyboard = true;
                     Properties.Settings.Default.mouseKeyboard = true;
                     disCursRect.Visibility = Visibility.Visible;
                 }
@@ -526,41 +524,41 @@ namespace AlignCS
             // The arrow keys move the cursor one cell and stop at the board edges. Home, End,
             // PageUp (Prior) and PageDown (Next) move it diagonally. On a diagonal move, any axis
             // that is already at an edge stays put while the other axis still moves.
-            if (set.mouseKeyboard)
+            if (GameSettings.mouseKeyboard)
             {
-                if (e.Key == Key.Down && myDisCurs.Y < (set.size - 1))
+                if (e.Key == Key.Down && myDisCurs.Y < (GameSettings.size - 1))
                 {
-                    Point prev = GetPos(myDisCurs.Y * set.size + myDisCurs.X);
+                    Point prev = GetPos(myDisCurs.Y * GameSettings.size + myDisCurs.X);
                     myDisCurs.Y++;
-                    Point dest = GetPos(myDisCurs.Y * set.size + myDisCurs.X);
+                    Point dest = GetPos(myDisCurs.Y * GameSettings.size + myDisCurs.X);
                     MoveCurs(prev, dest);
                 }
                 if (e.Key == Key.Up && myDisCurs.Y > 0)
                 {
-                    Point prev = GetPos(myDisCurs.Y * set.size + myDisCurs.X);
+                    Point prev = GetPos(myDisCurs.Y * GameSettings.size + myDisCurs.X);
                     myDisCurs.Y--;
-                    Point dest = GetPos(myDisCurs.Y * set.size + myDisCurs.X);
+                    Point dest = GetPos(myDisCurs.Y * GameSettings.size + myDisCurs.X);
                     MoveCurs(prev, dest);
                 }
                 if (e.Key == Key.Left && myDisCurs.X > 0)
                 {
-                    Point prev = GetPos(myDisCurs.Y * set.size + myDisCurs.X);
+                    Point prev = GetPos(myDisCurs.Y * GameSettings.size + myDisCurs.X);
                     myDisCurs.X--;
-                    Point dest = GetPos(myDisCurs.Y * set.size + myDisCurs.X);
+                    Point dest = GetPos(myDisCurs.Y * GameSettings.size + myDisCurs.X);
                     MoveCurs(prev, dest);
                 }
-                if (e.Key == Key.Right && myDisCurs.X < (set.size - 1))
+                if (e.Key == Key.Right && myDisCurs.X < (GameSettings.size - 1))
                 {
-                    Point prev = GetPos(myDisCurs.Y * set.size + myDisCurs.X);
+                    Point prev = GetPos(myDisCurs.Y * GameSettings.size + myDisCurs.X);
                     myDisCurs.X++;
-                    Point dest = GetPos(myDisCurs.Y * set.size + myDisCurs.X);
+                    Point dest = GetPos(myDisCurs.Y * GameSettings.size + myDisCurs.X);
                     MoveCurs(prev, dest);
                 }
                 if (e.Key == Key.Home)
                 {
                     if (myDisCurs.X > 0 || myDisCurs.Y > 0)
                     {
-                        Point prev = GetPos(myDisCurs.Y * set.size + myDisCurs.X);
+                        Point prev = GetPos(myDisCurs.Y * GameSettings.size + myDisCurs.X);
                         if (myDisCurs.X > 0)
                         {
                             myDisCurs.X--;
@@ -569,33 +567,33 @@ namespace AlignCS
                         {
                             myDisCurs.Y--;
                         }
-                        Point dest = GetPos(myDisCurs.Y * set.size + myDisCurs.X);
+                        Point dest = GetPos(myDisCurs.Y * GameSettings.size + myDisCurs.X);
                         MoveCurs(prev, dest);
                     }
                 }
                 if (e.Key == Key.Next)
                 {
-                    if (myDisCurs.X < (set.size - 1) || myDisCurs.Y < (set.size - 1))
+                    if (myDisCurs.X < (GameSettings.size - 1) || myDisCurs.Y < (GameSettings.size - 1))
                     {
-                        Point prev = GetPos(myDisCurs.Y * set.size + myDisCurs.X);
-                        if (myDisCurs.X < (set.size - 1))
+                        Point prev = GetPos(myDisCurs.Y * GameSettings.size + myDisCurs.X);
+                        if (myDisCurs.X < (GameSettings.size - 1))
                         {
                             myDisCurs.X++;
                         }
-                        if (myDisCurs.Y < (set.size - 1))
+                        if (myDisCurs.Y < (GameSettings.size - 1))
                         {
                             myDisCurs.Y++;
                         }
-                        Point dest = GetPos(myDisCurs.Y * set.size + myDisCurs.X);
+                        Point dest = GetPos(myDisCurs.Y * GameSettings.size + myDisCurs.X);
                         MoveCurs(prev, dest);
                     }
                 }
                 if (e.Key == Key.Prior)
                 {
-                    if (myDisCurs.X < (set.size - 1) || myDisCurs.Y > 0)
+                    if (myDisCurs.X < (GameSettings.size - 1) || myDisCurs.Y > 0)
                     {
-                        Point prev = GetPos(myDisCurs.Y * set.size + myDisCurs.X);
-                        if (myDisCurs.X < (set.size - 1))
+                        Point prev = GetPos(myDisCurs.Y * GameSettings.size + myDisCurs.X);
+                        if (myDisCurs.X < (GameSettings.size - 1))
                         {
                             myDisCurs.X++;
                         }
@@ -603,31 +601,31 @@ namespace AlignCS
                         {
                             myDisCurs.Y--;
                         }
-                        Point dest = GetPos(myDisCurs.Y * set.size + myDisCurs.X);
+                        Point dest = GetPos(myDisCurs.Y * GameSettings.size + myDisCurs.X);
                         MoveCurs(prev, dest);
                     }
                 }
                 if (e.Key == Key.End)
                 {
-                    if (myDisCurs.X > 0 || myDisCurs.Y < (set.size - 1))
+                    if (myDisCurs.X > 0 || myDisCurs.Y < (GameSettings.size - 1))
                     {
-                        Point prev = GetPos(myDisCurs.Y * set.size + myDisCurs.X);
+                        Point prev = GetPos(myDisCurs.Y * GameSettings.size + myDisCurs.X);
                         if (myDisCurs.X > 0)
                         {
                             myDisCurs.X--;
                         }
-                        if (myDisCurs.Y < (set.size - 1))
+                        if (myDisCurs.Y < (GameSettings.size - 1))
                         {
                             myDisCurs.Y++;
                         }
-                        Point dest = GetPos(myDisCurs.Y * set.size + myDisCurs.X);
+                        Point dest = GetPos(myDisCurs.Y * GameSettings.size + myDisCurs.X);
                         MoveCurs(prev, dest);
                     }
                 }
                 if (e.Key == Key.Space && !busy)
                 {
                     // Space acts like a left click on the cell under the cursor. This index uses
-                    // X_tiles() as the row width, while cursor placement uses set.size.
+                    // X_tiles() as the row width, while cursor placement uses GameSettings.size.
                     LeftMouseClicked(myDisCurs.Y * X_tiles() + myDisCurs.X);
                 }
             }
@@ -724,7 +722,7 @@ namespace AlignCS
                                     }
                                     EndOfGame();
                                 }
-                                else if (set.gameMode < 3)
+                                else if (GameSettings.gameMode < 3)
                                 {
                                     // MODE >= 3 is fixed difficulty mode
                                     if (GetTimeForGame() > 480)
@@ -807,7 +805,7 @@ namespace AlignCS
             // those from saving the setting a second time.
             if (Setup.Visibility == Visibility.Visible)
             {
-                set.mouseKeyboard = true;
+                GameSettings.mouseKeyboard = true;
                 Properties.Settings.Default.mouseKeyboard = true;
                 // If the cursor rectangle does not exist yet, the board is drawn to create it, and
                 // then it is shown.
@@ -827,7 +825,7 @@ namespace AlignCS
         {
             if (Setup.Visibility == Visibility.Visible)
             {
-                set.mouseKeyboard = false;
+                GameSettings.mouseKeyboard = false;
                 Properties.Settings.Default.mouseKeyboard = false;
                 if (disCursRect != null)
                     disCursRect.Visibility = Visibility.Collapsed;

@@ -160,7 +160,7 @@ namespace AlignCS
                     Date1.FontWeight = FontWeights.Normal;
                 }
                 Name1.Text = highscore[num].name;
-                if (set.IsMobile)
+                if (GameSettings.IsMobile)
                 {
                     // The mobile layout drops the hour field. For example, 3725 seconds shows as
                     // "02:05" here and as "01:02:05" in the full layout.
@@ -205,7 +205,7 @@ namespace AlignCS
                     Date2.FontWeight = FontWeights.Normal;
                 }
                 Name2.Text = highscore[num].name;
-                if (set.IsMobile)
+                if (GameSettings.IsMobile)
                 {
                     Time2.Text = string.Format("{0:D2}:{1:D2}", highscore[num].seconds / 60 % 60, highscore[num].seconds % 60);
                 }
@@ -246,7 +246,7 @@ namespace AlignCS
                     Date3.FontWeight = FontWeights.Normal;
                 }
                 Name3.Text = highscore[num].name;
-                if (set.IsMobile)
+                if (GameSettings.IsMobile)
                 {
                     Time3.Text = string.Format("{0:D2}:{1:D2}", highscore[num].seconds / 60 % 60, highscore[num].seconds % 60);
                 }
@@ -287,7 +287,7 @@ namespace AlignCS
                     Date4.FontWeight = FontWeights.Normal;
                 }
                 Name4.Text = highscore[num].name;
-                if (set.IsMobile)
+                if (GameSettings.IsMobile)
                 {
                     Time4.Text = string.Format("{0:D2}:{1:D2}", highscore[num].seconds / 60 % 60, highscore[num].seconds % 60);
                 }
@@ -328,7 +328,7 @@ namespace AlignCS
                     Date5.FontWeight = FontWeights.Normal;
                 }
                 Name5.Text = highscore[num].name;
-                if (set.IsMobile)
+                if (GameSettings.IsMobile)
                 {
                     Time5.Text = string.Format("{0:D2}:{1:D2}", highscore[num].seconds / 60 % 60, highscore[num].seconds % 60);
                 }
@@ -369,7 +369,7 @@ namespace AlignCS
                     Date6.FontWeight = FontWeights.Normal;
                 }
                 Name6.Text = highscore[num].name;
-                if (set.IsMobile)
+                if (GameSettings.IsMobile)
                 {
                     Time6.Text = string.Format("{0:D2}:{1:D2}", highscore[num].seconds / 60 % 60, highscore[num].seconds % 60);
                 }
@@ -410,7 +410,7 @@ namespace AlignCS
                     Date7.FontWeight = FontWeights.Normal;
                 }
                 Name7.Text = highscore[num].name;
-                if (set.IsMobile)
+                if (GameSettings.IsMobile)
                 {
                     Time7.Text = string.Format("{0:D2}:{1:D2}", highscore[num].seconds / 60 % 60, highscore[num].seconds % 60);
                 }
@@ -451,7 +451,7 @@ namespace AlignCS
                     Date8.FontWeight = FontWeights.Normal;
                 }
                 Name8.Text = highscore[num].name;
-                if (set.IsMobile)
+                if (GameSettings.IsMobile)
                 {
                     Time8.Text = string.Format("{0:D2}:{1:D2}", highscore[num].seconds / 60 % 60, highscore[num].seconds % 60);
                 }
@@ -492,7 +492,7 @@ namespace AlignCS
                     Date9.FontWeight = FontWeights.Normal;
                 }
                 Name9.Text = highscore[num].name;
-                if (set.IsMobile)
+                if (GameSettings.IsMobile)
                 {
                     Time9.Text = string.Format("{0:D2}:{1:D2}", highscore[num].seconds / 60 % 60, highscore[num].seconds % 60);
                 }
@@ -533,7 +533,7 @@ namespace AlignCS
                     Date10.FontWeight = FontWeights.Normal;
                 }
                 Name10.Text = highscore[num].name;
-                if (set.IsMobile)
+                if (GameSettings.IsMobile)
                 {
                     Time10.Text = string.Format("{0:D2}:{1:D2}", highscore[num].seconds / 60 % 60, highscore[num].seconds % 60);
                 }
@@ -577,7 +577,7 @@ namespace AlignCS
                     Date11.FontWeight = FontWeights.Normal;
                 }
                 Name11.Text = highscore[10].name;
-                if (set.IsMobile)
+                if (GameSettings.IsMobile)
                 {
                     Time11.Text = string.Format("{0:D2}:{1:D2}", highscore[num].seconds / 60 % 60, highscore[num].seconds % 60);
                 }
@@ -704,12 +704,12 @@ namespace AlignCS
             switch (x)
             {
                 case 81:
-                    set.size = 9;
+                    GameSettings.size = 9;
                     _x_tiles = 9;
                     _y_tiles = 9;
                     break;
                 case 144:
-                    set.size = 12;
+                    GameSettings.size = 12;
                     _x_tiles = 12;
                     _y_tiles = 12;
                     break;
@@ -878,7 +878,7 @@ namespace AlignCS
             }
             if (br.BaseStream.Position != br.BaseStream.Length)
             {
-                set.tileSet = br.ReadInt32();
+                GameSettings.tileSet = br.ReadInt32();
             }
             else
             {
@@ -888,11 +888,11 @@ namespace AlignCS
             // switch stays if the file ends here. The language read that follows then returns 2.
             if (br.BaseStream.Position != br.BaseStream.Length)
             {
-                set.size = br.ReadInt32();
+                GameSettings.size = br.ReadInt32();
             }
             if (br.BaseStream.Position != br.BaseStream.Length)
             {
-                set.language = br.ReadString();
+                GameSettings.language = br.ReadString();
             }
             else
             {
@@ -900,7 +900,7 @@ namespace AlignCS
             }
             if (br.BaseStream.Position != br.BaseStream.Length)
             {
-                set.speed = br.ReadInt32();
+                GameSettings.speed = br.ReadInt32();
             }
             else
             {
@@ -908,7 +908,7 @@ namespace AlignCS
             }
             if (br.BaseStream.Position != br.BaseStream.Length)
             {
-                set.gameMode = br.ReadInt32();
+                GameSettings.gameMode = br.ReadInt32();
             }
             else
             {
@@ -917,7 +917,7 @@ namespace AlignCS
             // For game modes below 3, nbCount grows with Starttime: 3 up to 120, 4 above 120, 5
             // above 240, 6 above 360 and 7 above 480. For example, a Starttime of 300 gives 5.
             // Modes 3 and above always use 3.
-            if (set.gameMode < 3)
+            if (GameSettings.gameMode < 3)
             {
                 nbCount = 3;
                 if (Starttime > 120)
@@ -1002,13 +1002,13 @@ namespace AlignCS
             bw.Write(totalDeletedBalls);
             size = 26;
             bw.Write(size);
-            size = set.tileSet;
+            size = GameSettings.tileSet;
             bw.Write(size);
-            size = set.size;
+            size = GameSettings.size;
             bw.Write(size);
-            bw.Write(set.language);
-            bw.Write(set.speed);
-            bw.Write(set.gameMode);
+            bw.Write(GameSettings.language);
+            bw.Write(GameSettings.speed);
+            bw.Write(GameSettings.gameMode);
             // A failure while closing the writer is ignored, and the result is still 0.
             try
             {
@@ -1056,13 +1056,13 @@ namespace AlignCS
         private void Save_Checked(object sender, RoutedEventArgs e)
         {
             // The stored setting is written only while the Setup panel is visible. A check-state
-            // change made while it is hidden only updates set.save.
-            set.save = false;
+            // change made while it is hidden only updates GameSettings.save.
+            GameSettings.save = false;
             if (Setup.Visibility == Visibility.Visible)
             {
                 try
                 {
-                    Properties.Settings.Default.save = set.save;
+                    Properties.Settings.Default.save = GameSettings.save;
                 }
                 catch
                 {
@@ -1075,12 +1075,12 @@ namespace AlignCS
 
         private void Save_Unchecked(object sender, RoutedEventArgs e)
         {
-            set.save = true;
+            GameSettings.save = true;
             if (Setup.Visibility == Visibility.Visible)
             {
                 try
                 {
-                    Properties.Settings.Default.save = set.save;
+                    Properties.Settings.Default.save = GameSettings.save;
                 }
                 catch
                 {
@@ -1101,7 +1101,7 @@ namespace AlignCS
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             // The settings are persisted first, and then the running board is written on every
-            // close. Nothing in this handler checks set.save.
+            // close. Nothing in this handler checks GameSettings.save.
             Properties.Settings.Default.Save();
             SaveBoard(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\DEFLINE.LIN");
         }

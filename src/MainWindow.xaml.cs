@@ -108,7 +108,7 @@ namespace AlignCS
             MouseLeftButtonDown += Target_PointerPressed;
             // Speed 1..5 maps to step delays from 65 ms to 550 ms. Any other value falls back to
             // 260.
-            switch (set.speed)
+            switch (GameSettings.speed)
             {
                 case 1: _delay = 65;
                     break;
@@ -137,8 +137,8 @@ namespace AlignCS
                 var ci = new System.Globalization.CultureInfo("en-US");
                 // The system codes SV, NO and ZH differ from the program's codes SE, NB and CN, so
                 // they are mapped first. A culture with no matching language still becomes
-                // set.language unchanged, and the language box is then left without a selection
-                // (-1).
+                // GameSettings.language unchanged, and the language box is then left without a
+                // selection (-1).
                 var name = System.Globalization.CultureInfo.CurrentCulture.Name.ToUpper().Substring(0, 2);
 				if (name == "SV") name = "SE";
 				if (name == "NO") name = "NB";
@@ -151,7 +151,7 @@ namespace AlignCS
                         LinesNLS.curLanguage = LinesNLS.languageList[i];
                         if (LinesNLS.curLanguage == Properties.Settings.Default.language)
                         {
-                            set.language = name;
+                            GameSettings.language = name;
                         }
                         else
                         {
@@ -161,11 +161,11 @@ namespace AlignCS
                         break;
                     }
                 }
-                set.language = name;
+                GameSettings.language = name;
                 langBox.SelectedIndex = -1;
                 // The indexes follow the order of the items in the language box. Both NB and NO
                 // select the same entry.
-                switch (set.language)
+                switch (GameSettings.language)
                 {
                     case "EN":
                         langBox.SelectedIndex = 0;
@@ -233,7 +233,7 @@ namespace AlignCS
         /// </summary>
         private void EndOfGame()
         {
-            if (!set.IsMobile)
+            if (!GameSettings.IsMobile)
             {
                 playerNameDlg.Width = 454;
                 playerNameDlg.Height = 300;
@@ -420,7 +420,7 @@ namespace AlignCS
                                                             // nbCount 3, only the step to 4 applies on this
                                                             // move. The step to 5 follows on the next move, and
                                                             // so on up to 7.
-                                                            if (set.gameMode < 3)//not hard or survival
+                                                            if (GameSettings.gameMode < 3)//not hard or survival
                                                             {
                                                                 if (GetTimeForGame() > 480 && nbCount == 6)
                                                                 {
@@ -576,7 +576,7 @@ namespace AlignCS
             int top = 0;
             double ax = 0;
             double ay = 0;
-            if(set.IsMobile)
+            if(GameSettings.IsMobile)
             {
                 left = 10;
                 top = 50;
@@ -597,7 +597,7 @@ namespace AlignCS
                 ordY = (int)(ay / _dx_tile);  // 0 .. Y_tiles() - 1
                 // Positions in the margin or past the edge are not clamped and can give an ordinal
                 // outside the board.
-                return ordY * set.size + ordX;  // Ordinal number of ball position = 0 .. X_tile()*Y_tiles()-1
+                return ordY * GameSettings.size + ordX;  // Ordinal number of ball position = 0 .. X_tile()*Y_tiles()-1
             }
             catch
             {
@@ -615,7 +615,7 @@ namespace AlignCS
         {
             for (int i = 0; i < MAXHISTORY; i++) History[i] = 0;
             HistPos = 0;
-            CreateBrush(set.tileSet);
+            CreateBrush(GameSettings.tileSet);
             for (int i = 0; i < MAXRECT; i++)
             {
                 if (changeSize == false)
@@ -644,7 +644,7 @@ namespace AlignCS
 
             myDisCurs.X = _x_tiles / 2;
             myDisCurs.Y = _y_tiles / 2;
-            SetTitle(set.language);
+            SetTitle(GameSettings.language);
             // Both timers fire once on a thread-pool thread: the splash is hidden after 1 s, and
             // the board is laid out after 200 ms, once the canvas has an actual size.
             splashTimer = new System.Threading.Timer(HideSplash, null, 1000, Timeout.Infinite);
@@ -660,7 +660,7 @@ namespace AlignCS
             if (myCanvas.ActualWidth > myCanvas.ActualHeight)
             {
                 //resize to square board
-                switch (set.size)
+                switch (GameSettings.size)
                 {
                     case 9:
                         _dx_tile = (int)(myCanvas.ActualHeight - 40) / 9;
@@ -672,7 +672,7 @@ namespace AlignCS
             }
             else
             {
-                switch (set.size)
+                switch (GameSettings.size)
                 {
                     case 9:
                         _dx_tile = (int)(myCanvas.ActualWidth - 40) / 9;
@@ -825,9 +825,9 @@ namespace AlignCS
         }
         private void UpdateField(int x, int y)
         {
-            // Uses set.size as the row width, while GetField and SetField use _x_tiles. The two
-            // must be equal for the same cell to be addressed.
-            int ord = y * set.size + x;
+            // Uses GameSettings.size as the row width, while GetField and SetField use _x_tiles. The
+            // two must be equal for the same cell to be addressed.
+            int ord = y * GameSettings.size + x;
             UpdateFieldScale(ord, 1);
         }
 
