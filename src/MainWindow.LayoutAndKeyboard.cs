@@ -203,7 +203,7 @@ namespace AlignCS
         public void InitializeComponent()
         {
             Closing += Window_Closing;
-            KeyUp += KeyUpEventHanlder;
+            KeyUp += KeyUpEventHandler;
 
             Grid root = new Grid();
             Content = root;
@@ -220,32 +220,32 @@ namespace AlignCS
 
             menu11 = new Image { Source = blank };
             menu = new Button { Content = menu11, Focusable = false };
-            menu.Click += Menu_PointerPressed;
+            menu.Click += Menu_Click;
             menuBar.Children.Add(menu);
 
             menu13 = new Image { Source = blank };
             hofb = new Button { Content = menu13, Focusable = false };
-            hofb.Click += Hof_PointerPressed;
+            hofb.Click += Hof_Click;
             menuBar.Children.Add(hofb);
 
             menu12 = new Image { Source = blank };
             newb = new Button { Content = menu12, Focusable = false };
-            newb.Click += New_PointerPressed;
+            newb.Click += New_Click;
             menuBar.Children.Add(newb);
 
             menu14 = new Image { Source = blank };
             stopb = new Button { Content = menu14, Focusable = false };
-            stopb.Click += Testb_PointerPressed;
+            stopb.Click += Stop_Click;
             menuBar.Children.Add(stopb);
 
             menu15 = new Image { Source = blank };
             helpb = new Button { Content = menu15, Focusable = false };
-            helpb.Click += Helpb_PointerPressed;
+            helpb.Click += Help_Click;
             menuBar.Children.Add(helpb);
 
             menu16 = new Image { Source = blank };
             licenseb = new Button { Content = menu16, Focusable = false };
-            licenseb.Click += Licenseb_PointerPressed;
+            licenseb.Click += License_Click;
             menuBar.Children.Add(licenseb);
 
             Board9A = new Rectangle { Name = "Board9A", Fill = Brushes.LightGray };
@@ -276,7 +276,7 @@ namespace AlignCS
             hlpView.MouseLeftButtonDown += HideLicense;
             root.Children.Add(hlpView);
             backButtonhlp = new Button { Content = new Image { Source = blank } };
-            backButtonhlp.Click += BackButton_Tapped;
+            backButtonhlp.Click += BackButton_Click;
             hlpView.Items.Add(backButtonhlp);
             HelpText1 = new TextBlock { TextWrapping = TextWrapping.Wrap };
             HelpText1.MouseLeftButtonDown += HideLicense;
@@ -289,7 +289,7 @@ namespace AlignCS
             StackPanel licPanel = new StackPanel();
             licView.Children.Add(licPanel);
             backButtonlic = new Button { Content = new Image { Source = blank } };
-            backButtonlic.Click += BackButton_Tapped;
+            backButtonlic.Click += BackButton_Click;
             licPanel.Children.Add(backButtonlic);
             LicenseText1 = new TextBlock { TextWrapping = TextWrapping.Wrap };
             licPanel.Children.Add(LicenseText1);
@@ -300,7 +300,7 @@ namespace AlignCS
             StackPanel setupPanel = new StackPanel();
             Setup.Children.Add(setupPanel);
             backButtonmenu = new Button { Content = new Image { Source = blank } };
-            backButtonmenu.Click += BackButton_Tapped;
+            backButtonmenu.Click += BackButton_Click;
             setupPanel.Children.Add(backButtonmenu);
             sBoardSize = new StackPanel();
             setupPanel.Children.Add(sBoardSize);
@@ -486,7 +486,7 @@ namespace AlignCS
         public delegate void clear_Interdit();
         public delegate void resize();
         public delegate void splashDelegate();
-        private void KeyUpEventHanlder(object sender, KeyEventArgs e)
+        private void KeyUpEventHandler(object sender, KeyEventArgs e)
         {
             // Keys are ignored while the game grid is hidden.
             if (myGame.Visibility != Visibility.Visible)

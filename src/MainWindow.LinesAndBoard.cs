@@ -709,7 +709,7 @@ namespace AlignCS
 				TileColor[i] = 1 + i;
 			}
 			// The board exists only from here on, so a resize can draw it.
-			myCanvas.SizeChanged += Window_SizeChanged;
+			myCanvas.SizeChanged += Canvas_SizeChanged;
 		}
 
 		/// <summary>
@@ -717,7 +717,7 @@ namespace AlignCS
 		/// count. For example, a height of 580 on a 9×9 board gives (580 - 40) / 9 = 60. Any size
 		/// other than 9 or 12 keeps the previous tile size.
 		/// </summary>
-		private void Window_SizeChanged(object sender, SizeChangedEventArgs e)
+		private void Canvas_SizeChanged(object sender, SizeChangedEventArgs e)
 		{
 			if (myCanvas.ActualWidth > myCanvas.ActualHeight)
 			{

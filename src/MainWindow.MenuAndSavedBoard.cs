@@ -608,7 +608,7 @@ namespace AlignCS
 
         // Trigger the start of a new game
         //**********************************************
-        private void New_PointerPressed(object sender, RoutedEventArgs e)
+        private void New_Click(object sender, RoutedEventArgs e)
         {
             try
             {
@@ -625,14 +625,14 @@ namespace AlignCS
 
         // End the current game
         //**********************************************
-        private void Testb_PointerPressed(object sender, RoutedEventArgs e)
+        private void Stop_Click(object sender, RoutedEventArgs e)
         {
             EndOfGame();
         }
 
         // Trigger a call to the HOF dialog
         //************************************************
-        private void Hof_PointerPressed(object sender, RoutedEventArgs e)
+        private void Hof_Click(object sender, RoutedEventArgs e)
         {
             // The list is re-read into a fresh array of eleven slots: ten ranks plus slot 10,
             // which UpdateHOFdlg shows as the extra row. This discards any unsaved changes in
@@ -1022,7 +1022,7 @@ namespace AlignCS
 
         // Show our help page
         //***********************
-        private void Helpb_PointerPressed(object sender, RoutedEventArgs e)
+        private void Help_Click(object sender, RoutedEventArgs e)
         {
             // The game view is hidden while help is shown. HideLicense brings it back.
             myGame.Visibility = Visibility.Hidden;
@@ -1031,7 +1031,7 @@ namespace AlignCS
 
         // Show our licence page
         //***********************
-        private void Licenseb_PointerPressed(object sender, RoutedEventArgs e)
+        private void License_Click(object sender, RoutedEventArgs e)
         {
             myGame.Visibility = Visibility.Hidden;
             licView.Visibility = Visibility.Visible;

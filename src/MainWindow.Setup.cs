@@ -561,7 +561,7 @@ namespace AlignCS
 
         /// <summary>
         /// The index order here must match both the items in langBox and the reverse mapping in
-        /// Menu_PointerPressed. An index not listed keeps the previous language.
+        /// Menu_Click. An index not listed keeps the previous language.
         /// </summary>
         private void LangSel(object sender, SelectionChangedEventArgs e)
         {
@@ -644,7 +644,7 @@ namespace AlignCS
         /// Switches to the setup view and loads the controls from the current settings. Setting
         /// langBox here raises LangSel, which applies the stored language to all texts.
         /// </summary>
-        private void Menu_PointerPressed(object sender, RoutedEventArgs e)
+        private void Menu_Click(object sender, RoutedEventArgs e)
         {
             myGame.Visibility = Visibility.Collapsed;
             Setup.Visibility = Visibility.Visible;
@@ -743,7 +743,7 @@ namespace AlignCS
         /// counts as skipping the high-score entry: the timer resumes and a new game starts, as
         /// with Cancel.
         /// </summary>
-        private void BackButton_Tapped(object sender, RoutedEventArgs e)
+        private void BackButton_Click(object sender, RoutedEventArgs e)
         {
             e.Handled = true;
             if (Setup.Visibility == Visibility.Visible)

@@ -105,7 +105,7 @@ namespace AlignCS
             Loaded += PageLoaded;
             System.Threading.Tasks.Task.Delay(500);
             FirstRun();
-            MouseLeftButtonDown += Target_PointerPressed;
+            MouseLeftButtonDown += Target_MouseLeftButtonDown;
             // Speed 1..5 maps to step delays from 65 ms to 550 ms. Any other value falls back to
             // 260.
             switch (GameSettings.speed)
@@ -297,7 +297,7 @@ namespace AlignCS
         /// cell while a ball is marked moves that ball along a free path, or shows the forbidden
         /// sign if there is none. While a move is running, busy blocks any new click.
         /// </summary>
-        private async void Target_PointerPressed(object sender, MouseButtonEventArgs e)
+        private async void Target_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             int ord, ox, oy, nx, ny, bb, prevx, prevy;
             Shape target;
@@ -515,7 +515,7 @@ namespace AlignCS
             forbiden.Height = _dx_tile;
             forbiden.Width = _dx_tile;
             // The name "Board9A" lets a click on the sign pass the name filter in
-            // Target_PointerPressed, so the cell under it stays clickable.
+            // Target_MouseLeftButtonDown, so the cell under it stays clickable.
             forbiden.Name = "Board9A";
             forbiden.Fill = forbidenBrush;
             PlaceBall(forbiden, ord, 1);
