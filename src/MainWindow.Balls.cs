@@ -51,12 +51,6 @@ namespace AlignCS
             }
         }
 
-        // update pos
-        void UpdateFideld(int ord)
-        {
-            UpdateFieldScale(ord, 1);
-        }
-
         /// <summary>
         /// Redraws one place as a scaled rectangle. Places below 144 are board cells, and the rest
         /// are preview slots that read NextBalls.
@@ -311,7 +305,7 @@ namespace AlignCS
             freeColorCount = 0;
             for (currBall = 0; currBall < freeCount; currBall++)
             {
-                pos = freeList[currBall]; ;
+                pos = freeList[currBall];
                 j = pos % X_tiles();
                 i = pos / X_tiles();
                 if (j > 1)
@@ -846,7 +840,6 @@ namespace AlignCS
             leftText.Text = ""; // score
             score = 0;
 
-            mark_x = -1;           // distinction between click  
             mark_ord = -1;         // mark a selected ball    
             isAnimated = false;
 
@@ -886,11 +879,10 @@ namespace AlignCS
             Set_score(0);
 
             // reset board
-            int XX;
             max_x = _x_tiles * _y_tiles;
-            for (XX = 0; XX < max_x; XX++)
+            for (x = 0; x < max_x; x++)
             {
-                field[XX].Marker = 0;
+                field[x].Marker = 0;
             }
 
 
@@ -924,11 +916,9 @@ namespace AlignCS
                 try { idTimer3.Dispose(); }
                 catch { ;}
             }
-            System.Threading.TimerCallback tcb = UpdateGameDuration;
-
             // This fires every 1000 ms on a thread-pool thread, and each tick adds one second
             // unless the game is paused.
-            idTimer3 = new Timer(tcb, leftText, 0, 1000);
+            idTimer3 = new Timer(UpdateGameDuration, leftText, 0, 1000);
             return 0;
         }
 
@@ -946,12 +936,10 @@ namespace AlignCS
             score = 0; 
             Set_score(0);
 
-            mark_x = -1;           // distinction between click  
             mark_ord = -1;          // mark a selected ball       
             isAnimated = false;
             int x;
             int max_x = _x_tiles * _y_tiles;
-            x = 0;
             for (x = 0; x < max_x; x++)
             {
                 field[x].Tile = EMPTY;
@@ -975,7 +963,7 @@ namespace AlignCS
 
             // Colours are numbered 1 to 8. The value 0 is left for an empty cell, which matches
             // the brush[col - 1] lookups.
-            for (int i = 0; i < 8; i++)
+            for (int i = 0; i < NUMCOLOR; i++)
             {
                 TileColor[i] = 1 + i;
             }
@@ -1012,9 +1000,8 @@ namespace AlignCS
             ClearStarttime();
             try { idTimer3.Dispose(); }
             catch { ;}
-            System.Threading.TimerCallback tcb = UpdateGameDuration;
 
-            idTimer3 = new Timer(tcb, leftText, 0, 1000);
+            idTimer3 = new Timer(UpdateGameDuration, leftText, 0, 1000);
             score = 0;
         }
 

@@ -729,10 +729,9 @@ namespace AlignCS
                                             // NUMCOLOR = 8, the entry at index 7 is never drawn
                                             // here.
                                             NextBalls[nbCount - 1] = TileColor[rnd.Next(NUMCOLOR - 1)];
-                                            // The indicator slots sit around index 149: 147 for
-                                            // the 4th ball, 148 for the 5th, 149 for the 6th and
-                                            // 150 for the 7th.
-                                            UpdateFieldScale(149 + 1, 1.0);
+                                            // The indicator slots are 147 for the 4th ball, 148
+                                            // for the 5th, 149 for the 6th and 150 for the 7th.
+                                            UpdateFieldScale(150, 1.0);
                                         }
                                     }
                                     if (GetTimeForGame() > 360)
@@ -750,7 +749,7 @@ namespace AlignCS
                                         {
                                             nbCount++;
                                             NextBalls[nbCount - 1] = TileColor[rnd.Next(NUMCOLOR - 1)];
-                                            UpdateFieldScale(149 - 1, 1.0);
+                                            UpdateFieldScale(148, 1.0);
                                         }
                                     }
                                     if (GetTimeForGame() > 120)
@@ -759,7 +758,7 @@ namespace AlignCS
                                         {
                                             nbCount++;
                                             NextBalls[nbCount - 1] = TileColor[rnd.Next(NUMCOLOR - 1)];
-                                            UpdateFieldScale(149 - 2, 1.0);
+                                            UpdateFieldScale(147, 1.0);
                                         }
                                     }
                                     else { nbCount = 3; }

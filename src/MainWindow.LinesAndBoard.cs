@@ -498,7 +498,6 @@ namespace AlignCS
 							{
 								if (j == 7)
 								{
-									GetField(x, y);
 									// The history entry is written before the cell is emptied, so
 									// it still records the ball's colour and position.
 									AddHist(this.HISTMOVE, GetField(x, y), x, y, this.HISTDEL, 0);
@@ -573,7 +572,7 @@ namespace AlignCS
 		/// </summary>
 		private int GetDelay()
 		{
-			switch (MainWindow.GameSettings.speed)
+			switch (GameSettings.speed)
 			{
 				case 5:
 					_delay = 700;
@@ -704,7 +703,7 @@ namespace AlignCS
 
 			SetMessageLanguage(LinesNLS.curLanguage);
 			// Colour codes 1 to 8 fill TileColor; Del5Balls uses these when it substitutes jokers.
-			for (var i = 0; i < 8; i++)
+			for (var i = 0; i < NUMCOLOR; i++)
 			{
 				TileColor[i] = 1 + i;
 			}
@@ -755,9 +754,6 @@ namespace AlignCS
 		/// </summary>
 		private void Draw_board()
 		{
-			var dx_tile = _dx_tile;
-
-			var dy_tile = _dx_tile;
 			myCanvas.Children.Clear();
 
 			if (GameSettings.size == 9)
@@ -971,15 +967,15 @@ namespace AlignCS
 				};
 
 				disCursBorder.BeginAnimation(SolidColorBrush.ColorProperty, disCursAnimation);
-				disCursRect.Height = dy_tile;
-				disCursRect.Width = dx_tile;
+				disCursRect.Height = _dx_tile;
+				disCursRect.Width = _dx_tile;
 				disCursRect.Stroke = disCursBorder;
 				// The stroke is one eighth of a tile and the corner radius one sixth; both scale
 				// with the window.
-				disCursRect.StrokeThickness = dx_tile/8.0;
+				disCursRect.StrokeThickness = _dx_tile/8.0;
 				disCursRect.Visibility = Visibility.Hidden;
-				disCursRect.RadiusX = dx_tile/6.0;
-				disCursRect.RadiusY = dy_tile/6.0;
+				disCursRect.RadiusX = _dx_tile/6.0;
+				disCursRect.RadiusY = _dx_tile/6.0;
 				disCursRect.Name = "DisCurs";
 
 				if (GameSettings.mouseKeyboard)

@@ -949,7 +949,7 @@ namespace AlignCS
             {
             }
             // The eight tile colours are reset to 1..8 after each load.
-            for (i = 0; i < 8; i++)
+            for (i = 0; i < NUMCOLOR; i++)
             {
                 TileColor[i] = 1 + i;
             }

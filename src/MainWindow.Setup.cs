@@ -5,9 +5,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using AlignCS.Properties;
 
-#pragma warning disable CS0067
-
-
 namespace AlignCS
 {
     public partial class MainWindow
@@ -866,5 +863,3 @@ namespace AlignCS
         }
     }
 }
-
-#pragma warning restore CS0067

@@ -28,7 +28,6 @@ namespace AlignCS
         private Waypoints[] MoveWaypoints;
         private int animmax;
         private int mark_ord = -1;
-        private int mark_x = -1;
         private int[] freeList = new int[12 * 12];
         private int[] freeColorList = new int[12 * 12];
 
@@ -99,7 +98,6 @@ namespace AlignCS
             InitializeComponent();
             DataContext = this;
             Loaded += PageLoaded;
-            System.Threading.Tasks.Task.Delay(500);
             FirstRun();
             MouseLeftButtonDown += Target_MouseLeftButtonDown;
             // Speed 1..5 maps to step delays from 65 ms to 550 ms. Any other value falls back to
@@ -306,7 +304,7 @@ namespace AlignCS
                         e.OriginalSource.ToString() == "System.Windows.Shapes.Polygon")
                     {
                         target = (System.Windows.Shapes.Rectangle)e.OriginalSource;
-                        if (target.Name.ToString() != "nextBall" && target.Name.ToString() != "Board12B" && target.Name.ToString() != "Board12C" && target.Name.ToString() != "Board9B" && target.Name.ToString() != "" && target.Name.ToString() != "Board9C" && (target.Name.ToString() == "Board9A" || target.Name.ToString() == "Board12A" || target.Name.ToString() == "Ball" || target.Name.ToString() == "DisCurs"))
+                        if (target.Name != "nextBall" && target.Name != "Board12B" && target.Name != "Board12C" && target.Name != "Board9B" && target.Name != "" && target.Name != "Board9C" && (target.Name == "Board9A" || target.Name == "Board12A" || target.Name == "Ball" || target.Name == "DisCurs"))
                         {
                             // Mark or unmark the ball under the pointer
                             if (!busy)
@@ -343,7 +341,6 @@ namespace AlignCS
                                     {
                                         if (mark_ord != -1)//it is an empty cell and there is a selected marked ball
                                         {
-                                            var newOrd = ord;
                                             // The marked ordinal is split back into column and row
                                             // using the board width. For example, with _x_tiles 9,
                                             // ordinal 29 is x 2, y 3.
@@ -354,8 +351,8 @@ namespace AlignCS
                                             if (FindPath(nx, ny, ox, oy)) // find path, the ball from marked pos to clicked pos
                                             {
                                                 mark_ord = -1;
-                                                SetMark(newOrd, 0);
-                                                UpdateFieldScale(newOrd, 1);
+                                                SetMark(ord, 0);
+                                                UpdateFieldScale(ord, 1);
                                                 ClearMark();
                                                 busy = true;
                                                 // The history is reset for every move. It holds this
@@ -584,11 +581,9 @@ namespace AlignCS
             }
             try
             {
-                var ppp = e.GetPosition(myGame);
-                ax = ppp.X;
-                ay = ppp.Y;
-                ax = ax - left;
-                ay = ay - top;
+                var position = e.GetPosition(myGame);
+                ax = position.X - left;
+                ay = position.Y - top;
                 ordX = (int)(ax / _dx_tile);  // 0 .. X_tiles() - 1
                 ordY = (int)(ay / _dx_tile);  // 0 .. Y_tiles() - 1
                 // Positions in the margin or past the edge are not clamped and can give an ordinal
