@@ -32,20 +32,20 @@ namespace AlignCS
             if (anim == true)
             {
 
-                DoubleAnimation PositionAnimation = new DoubleAnimation();
+                DoubleAnimation OpacityAnimation = new DoubleAnimation();
 
-                PositionAnimation.From = 1;
-                PositionAnimation.To = 0.2;
-                PositionAnimation.Duration = new Duration(TimeSpan.FromMilliseconds(GetDelay()));
+                OpacityAnimation.From = 1;
+                OpacityAnimation.To = 0.2;
+                OpacityAnimation.Duration = new Duration(TimeSpan.FromMilliseconds(GetDelay()));
 
                 Storyboard story = new Storyboard();
-                story.Duration = PositionAnimation.Duration;
+                story.Duration = OpacityAnimation.Duration;
                 story.AutoReverse = true;
                 story.RepeatBehavior = RepeatBehavior.Forever;
 
-                story.Children.Add(PositionAnimation);
-                Storyboard.SetTarget(PositionAnimation, myBoard[pos]);
-                Storyboard.SetTargetProperty(PositionAnimation, new PropertyPath(Rectangle.OpacityProperty));
+                story.Children.Add(OpacityAnimation);
+                Storyboard.SetTarget(OpacityAnimation, myBoard[pos]);
+                Storyboard.SetTargetProperty(OpacityAnimation, new PropertyPath(Rectangle.OpacityProperty));
                 story.Begin();
                 isAnimated = true;
             }
@@ -845,7 +845,7 @@ namespace AlignCS
 
             int x;
             int max_x = _x_tiles * _y_tiles;
-            bool isEmpty;
+            bool hasBall;
 
             // Load From File
             if (GameSettings.save == true)
@@ -859,18 +859,18 @@ namespace AlignCS
             }
             // Avoid Loading and Displaying an Empty and Meaningless Set
             max_x = _x_tiles * _y_tiles;
-            // isEmpty is set to true as soon as any tile holds a ball. If it stays false, the load
+            // hasBall is set to true as soon as any tile holds a ball. If it stays false, the load
             // is rejected with 2.
-            isEmpty = false;
+            hasBall = false;
             for (x = 0; x < max_x; x++)
             {
 
                 if (field[x].Tile != EMPTY)
                 {
-                    isEmpty = true;
+                    hasBall = true;
                 }
             }
-            if (isEmpty == false)
+            if (hasBall == false)
             {
                 error_code = 2;
                 return (2);
@@ -911,14 +911,14 @@ namespace AlignCS
             }
             // The previous timer is disposed first, so that two timers do not both advance the
             // play time.
-            if (idTimer3 != null)
+            if (gameTimer != null)
             {
-                try { idTimer3.Dispose(); }
+                try { gameTimer.Dispose(); }
                 catch { ;}
             }
             // This fires every 1000 ms on a thread-pool thread, and each tick adds one second
             // unless the game is paused.
-            idTimer3 = new Timer(UpdateGameDuration, leftText, 0, 1000);
+            gameTimer = new Timer(UpdateGameDuration, leftText, 0, 1000);
             return 0;
         }
 
@@ -998,10 +998,10 @@ namespace AlignCS
             }
 
             ClearStarttime();
-            try { idTimer3.Dispose(); }
+            try { gameTimer.Dispose(); }
             catch { ;}
 
-            idTimer3 = new Timer(UpdateGameDuration, leftText, 0, 1000);
+            gameTimer = new Timer(UpdateGameDuration, leftText, 0, 1000);
             score = 0;
         }
 

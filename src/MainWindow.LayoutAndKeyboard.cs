@@ -654,7 +654,7 @@ namespace AlignCS
                     int endY, endX, beginY, beginX;
                     // The selected index is copied because mark_ord is reset before the old mark
                     // is cleared and the ball unscaled.
-                    int Mark_ord = mark_ord;
+                    int markedOrd = mark_ord;
                     // Board cells are stored row by row, so index = y * width + x. For example,
                     // index 23 on a 9-wide board is x = 5, y = 2.
                     beginX = mark_ord % _x_tiles;
@@ -664,8 +664,8 @@ namespace AlignCS
                     if (FindPath(endX, endY, beginX, beginY))
                     {
                         mark_ord = -1;
-                        SetMark(Mark_ord, 0);
-                        UpdateFieldScale(Mark_ord, 1);
+                        SetMark(markedOrd, 0);
+                        UpdateFieldScale(markedOrd, 1);
                         ClearMark();
                         //animation
                         busy = true;

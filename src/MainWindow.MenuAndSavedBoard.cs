@@ -730,7 +730,7 @@ namespace AlignCS
                 error_code = 2;
                 return 2;
             }
-            bool flag = false;
+            bool hasBall = false;
             for (i = 0; i < x; i++)
             {
                 if (br.BaseStream.Position != br.BaseStream.Length)
@@ -745,13 +745,13 @@ namespace AlignCS
                 }
                 if (field[i].Tile != EMPTY)
                 {
-                    flag = true;
+                    hasBall = true;
                     MoveBall(GetPos(144), GetPos(i), i, false);
                 }
                 field[i].Marker = 0;
             }
             // A board with no balls at all is rejected as invalid.
-            if (!flag)
+            if (!hasBall)
             {
                 error_code = 2;
                 return 2;

@@ -11,7 +11,7 @@ namespace AlignCS
     {
         /// <summary>
         /// Computes the tile size and creates the brush array (8 brushes filled with the images used to draw the tiles).
-        /// Also creates the forbidenBrush.
+        /// Also creates the forbiddenBrush.
         /// </summary>
         /// <param name="tilesetOrdinal">Index of the tileset to load.</param>
         /// <returns>False if the images could not be loaded.</returns>
@@ -54,7 +54,7 @@ namespace AlignCS
             {
                 // The eight slots of brush must stay in the same colour order in every set,
                 // because the board code indexes pieces by slot. An ordinal outside 0 to 3 leaves
-                // the current brushes unchanged, still loads forbidenBrush and returns true.
+                // the current brushes unchanged, still loads forbiddenBrush and returns true.
                 switch (tilesetOrdinal)
                 {
                     case 0:
@@ -99,9 +99,9 @@ namespace AlignCS
                         break;
                 }
 
-                // forbidenBrush is the same for every tileset. It is loaded after the set, so a
+                // forbiddenBrush is the same for every tileset. It is loaded after the set, so a
                 // failure inside the set skips it.
-                forbidenBrush = new ImageBrush { ImageSource = new BitmapImage(new Uri("pack://application:,,,/Assets/interdit.png", UriKind.Absolute)) };
+                forbiddenBrush = new ImageBrush { ImageSource = new BitmapImage(new Uri("pack://application:,,,/Assets/interdit.png", UriKind.Absolute)) };
 
             }
             catch
@@ -821,11 +821,11 @@ namespace AlignCS
             }
             int offset = 0;
             // The weakest entry in use is the last one, because the table stays sorted best first.
-            HighScore max = highscore[HsCount - 1];
+            HighScore weakest = highscore[HsCount - 1];
             // While fewer than ten entries are used, every score gets in. Once the table is full,
             // a score must be strictly higher than the last entry. A tie with the last entry is
             // rejected.
-            if (IsBetter(hs, max) || HsCount < 10)
+            if (IsBetter(hs, weakest) || HsCount < 10)
             {
                 // A full table has no free slot, so the weakest entry at index 9 is overwritten
                 // and dropped.

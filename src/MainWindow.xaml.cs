@@ -16,8 +16,8 @@ namespace AlignCS
         public static int _x_tiles;
         public static int _y_tiles;
         private readonly System.Windows.Shapes.Rectangle[] myBoard = new System.Windows.Shapes.Rectangle[MAXRECT];
-        private ImageBrush forbidenBrush;
-        private readonly System.Windows.Shapes.Rectangle forbiden = new System.Windows.Shapes.Rectangle();
+        private ImageBrush forbiddenBrush;
+        private readonly System.Windows.Shapes.Rectangle forbidden = new System.Windows.Shapes.Rectangle();
         private readonly int[] myPos = new int[MAXRECT];
         private int EMPTY;
         private int GO_EMPTY = 4;
@@ -53,7 +53,7 @@ namespace AlignCS
         private bool ballput = false;
         public int _delay = 260;
         public static int Starttime;
-        public System.Threading.Timer idTimer3;
+        public System.Threading.Timer gameTimer;
         public System.Threading.Timer focusTimer;
         public System.Threading.Timer forbidTimer;
         public System.Threading.Timer splashTimer;
@@ -502,17 +502,17 @@ namespace AlignCS
             {
                 // The sign is removed before it is added again. A WPF element can have only one
                 // parent, so adding it a second time while it is still on the canvas would throw.
-                myCanvas.Children.Remove(forbiden);
+                myCanvas.Children.Remove(forbidden);
             }
             catch { }
-            forbiden.Height = _dx_tile;
-            forbiden.Width = _dx_tile;
+            forbidden.Height = _dx_tile;
+            forbidden.Width = _dx_tile;
             // The name "Board9A" lets a click on the sign pass the name filter in
             // Target_MouseLeftButtonDown, so the cell under it stays clickable.
-            forbiden.Name = "Board9A";
-            forbiden.Fill = forbidenBrush;
-            PlaceBall(forbiden, ord, 1);
-            myCanvas.Children.Add(forbiden);
+            forbidden.Name = "Board9A";
+            forbidden.Fill = forbiddenBrush;
+            PlaceBall(forbidden, ord, 1);
+            myCanvas.Children.Add(forbidden);
             // A one-shot timer; Timeout.Infinite disables any repeat. It fires on a thread-pool
             // thread.
             forbidTimer = new System.Threading.Timer(RemForbid, null, GetDelay(), Timeout.Infinite);
@@ -526,7 +526,7 @@ namespace AlignCS
         {
             try
             {
-                myCanvas.Children.Remove(forbiden);
+                myCanvas.Children.Remove(forbidden);
             }
             catch
             {
@@ -537,7 +537,7 @@ namespace AlignCS
         }
         private void Hide_Interdit()
         {
-            myCanvas.Children.Remove(forbiden);
+            myCanvas.Children.Remove(forbidden);
         }
         /// <summary>
         /// True as soon as any cell holds a ball. An empty board returns false.
