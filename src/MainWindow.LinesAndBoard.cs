@@ -50,10 +50,10 @@ namespace AlignCS
 					{
 						int N0 = 1;
 						int col0 = EMPTY;
-						var row = 0;
-						for (; row < _x_tiles; ++row)
+						var x = 0;
+						for (; x < _x_tiles; ++x)
 						{
-							var col = SField[row + y*(_x_tiles)];
+							var col = SField[x + y*(_x_tiles)];
 							if (col == col0)
 							{
 								if (col0 != EMPTY)
@@ -68,12 +68,12 @@ namespace AlignCS
 										{
 											for (i = 0; i < N; ++i)
 											{
-												SetMark(row - i, y, 0xf9);
+												SetMark(x - i, y, 0xf9);
 											}
 										}
 										else
 										{
-											SetMark(row, y, 0xF9);
+											SetMark(x, y, 0xF9);
 										}
 									}
 								}
@@ -86,13 +86,13 @@ namespace AlignCS
 						}
 					}
 
-					for (var row = 0; row < _x_tiles; ++row)
+					for (var x = 0; x < _x_tiles; ++x)
 					{
 						int N0 = 0;
 						int col0 = EMPTY;
 						for (int y = 0; y < _y_tiles; ++y)
 						{
-							var col = SField[row + y*(_x_tiles)];
+							var col = SField[x + y*(_x_tiles)];
 							if (col == col0)
 							{
 								if (col0 != EMPTY)
@@ -104,12 +104,12 @@ namespace AlignCS
 										{
 											for (i = 0; i < N; ++i)
 											{
-												SetMark(row, y - i, 0xf9);
+												SetMark(x, y - i, 0xf9);
 											}
 										}
 										else
 										{
-											SetMark(row, y, 0xF9);
+											SetMark(x, y, 0xF9);
 										}
 									}
 								}
@@ -132,11 +132,11 @@ namespace AlignCS
 					{
 						int N0 = 0;
 						int col0 = EMPTY;
-						int row = col1;
+						int x = col1;
 						int y = row1;
-						while (row >= 0 && y < _y_tiles)
+						while (x >= 0 && y < _y_tiles)
 						{
-							var col = SField[row + y*(_x_tiles)];
+							var col = SField[x + y*(_x_tiles)];
 							if (col == col0)
 							{
 								if (col0 != EMPTY)
@@ -148,12 +148,12 @@ namespace AlignCS
 										{
 											for (i = 0; i < N; ++i)
 											{
-												SetMark(row + i, y - i, 0xF9);
+												SetMark(x + i, y - i, 0xF9);
 											}
 										}
 										else
 										{
-											SetMark(row, y, 0xF9);
+											SetMark(x, y, 0xF9);
 										}
 									}
 								}
@@ -163,7 +163,7 @@ namespace AlignCS
 								col0 = col;
 								N0 = 1;
 							}
-							--row;
+							--x;
 							++y;
 						}
 						// Start points move up the right edge first, then along the top edge.
@@ -186,11 +186,11 @@ namespace AlignCS
 					{
 						int N0 = 0;
 						int col0 = EMPTY;
-						int row = col1;
+						int x = col1;
 						int y = row1;
-						while (row < _x_tiles && y < _y_tiles)
+						while (x < _x_tiles && y < _y_tiles)
 						{
-							var col = SField[row + y*(_x_tiles)];
+							var col = SField[x + y*(_x_tiles)];
 							if (col == col0)
 							{
 								if (col0 != EMPTY)
@@ -202,12 +202,12 @@ namespace AlignCS
 										{
 											for (i = 0; i < N; ++i)
 											{
-												SetMark(row - i, y - i, 0xf9);
+												SetMark(x - i, y - i, 0xf9);
 											}
 										}
 										else
 										{
-											SetMark(row, y, 0xf9);
+											SetMark(x, y, 0xf9);
 										}
 									}
 								}
@@ -217,7 +217,7 @@ namespace AlignCS
 								col0 = col;
 								N0 = 1;
 							}
-							++row;
+							++x;
 							++y;
 						}
 						if (row1 > 0)
@@ -238,10 +238,10 @@ namespace AlignCS
 				{
 					int N0 = 1;
 					int col0 = EMPTY;
-					var row = 0;
-					for (; row < _x_tiles; ++row)
+					var x = 0;
+					for (; x < _x_tiles; ++x)
 					{
-						var col = GetField(row, y);
+						var col = GetField(x, y);
 						if (col == col0)
 						{
 							if (col0 != EMPTY)
@@ -251,15 +251,15 @@ namespace AlignCS
 								{
 									if (N0 == N)
 									{
-										SetMark(row,  y, 0xF9);
+										SetMark(x,  y, 0xF9);
 										for (i = 1; i < N; ++i)
 										{
-											SetMark(row - i, y, 0xF9);
+											SetMark(x - i, y, 0xF9);
 										}
 									}
 									else
 									{
-										SetMark(row, y, 0xF9);
+										SetMark(x, y, 0xF9);
 									}
 								}
 							}
@@ -272,13 +272,13 @@ namespace AlignCS
 					}
 				}
 
-				for (var row = 0; row < _x_tiles; ++row)
+				for (var x = 0; x < _x_tiles; ++x)
 				{
 					int N0 = 0;
 					int col0 = EMPTY;
 					for (int y = 0; y < _y_tiles; ++y)
 					{
-						var col = GetField(row, y);
+						var col = GetField(x, y);
 						if (col == col0)
 						{
 							if (col0 != EMPTY)
@@ -288,15 +288,15 @@ namespace AlignCS
 								{
 									if (N0 == N)
 									{
-										SetMark(row, y, 0xf9);
+										SetMark(x, y, 0xf9);
 										for (i = 1; i < N; ++i)
 										{
-											SetMark(row, y - i, 0xF9);
+											SetMark(x, y - i, 0xF9);
 										}
 									}
 									else
 									{
-										SetMark(row, y, 0xF9);
+										SetMark(x, y, 0xF9);
 									}
 								}
 							}
@@ -315,11 +315,11 @@ namespace AlignCS
 				{
 					int N0 = 0;
 					int col0 = EMPTY;
-					int row = col1;
+					int x = col1;
 					int y = row1;
-					while (row >= 0 && y < _y_tiles)
+					while (x >= 0 && y < _y_tiles)
 					{
-						var col = GetField(row,  y);
+						var col = GetField(x,  y);
 						if (col == col0)
 						{
 							if (col0 != EMPTY)
@@ -329,15 +329,15 @@ namespace AlignCS
 								{
 									if (N0 == N)
 									{
-										SetMark(row, y, 0xf9);
+										SetMark(x, y, 0xf9);
 										for (i = 1; i < N; ++i)
 										{
-											SetMark(row + i, y - i, 0xF9);
+											SetMark(x + i, y - i, 0xF9);
 										}
 									}
 									else
 									{
-										SetMark(row, y, 0xF9);
+										SetMark(x, y, 0xF9);
 									}
 								}
 							}
@@ -347,7 +347,7 @@ namespace AlignCS
 							col0 = col;
 							N0 = 1;
 						}
-						--row;
+						--x;
 						++y;
 					}
 					if (row1 > 0)
@@ -366,11 +366,11 @@ namespace AlignCS
 				{
 					int N0 = 0;
 					int col0 = EMPTY;
-					int row = col1;
+					int x = col1;
 					int y = row1;
-					while (row < _x_tiles && y < _y_tiles)
+					while (x < _x_tiles && y < _y_tiles)
 					{
-						var col = GetField(row, y);
+						var col = GetField(x, y);
 						if (col == col0)
 						{
 							if (col0 != EMPTY)
@@ -380,15 +380,15 @@ namespace AlignCS
 								{
 									if (N0 == N)
 									{
-										SetMark(row, y, 0xf9);
+										SetMark(x, y, 0xf9);
 										for (i = 1; i < N; ++i)
 										{
-											SetMark(row - i, y - i, 0xF9);
+											SetMark(x - i, y - i, 0xF9);
 										}
 									}
 									else
 									{
-										SetMark(row, y, 0xF9);
+										SetMark(x, y, 0xF9);
 									}
 								}
 							}
@@ -398,7 +398,7 @@ namespace AlignCS
 							col0 = col;
 							N0 = 1;
 						}
-						++row;
+						++x;
 						++y;
 					}
 					if (row1 > 0)
