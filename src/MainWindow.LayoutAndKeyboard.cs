@@ -47,7 +47,7 @@ namespace AlignCS
         }
         #endregion structures
 
-        #region minimal constructor
+        #region board and score
 
         public static int _dx_tile = 0;
         /// <summary>
@@ -66,7 +66,7 @@ namespace AlignCS
         /// </summary>
         private static int MAXHISTORY = 10 * 16;
         public static int score = 0, totalDeletedBalls = 0;
-        #endregion minimal constructor
+        #endregion board and score
         #region highscores
 
         public struct DisCurs

@@ -293,7 +293,7 @@ namespace AlignCS
         /// </summary>
         private async void Target_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            int ord, ox, oy, nx, ny, bb, prevx, prevy;
+            int ord, ox, oy, nx, ny, prevMark, prevx, prevy;
             Shape target;
 
             if (e.OriginalSource.GetType().Equals(typeof(System.Windows.Shapes.Rectangle)))
@@ -317,17 +317,17 @@ namespace AlignCS
                                     ord = GetballPos(e);  // ord = 0 .. X_tiles() * Y_tiles()-1
                                     if (GetField(ord) != EMPTY)
                                     {
-                                        // bb keeps the previous mark, so a second click on the
-                                        // same ball only clears the mark. A click on a different
-                                        // ball moves the mark there.
-                                        bb = mark_ord;
+                                        // prevMark keeps the previous mark, so a second click on
+                                        // the same ball only clears the mark. A click on a
+                                        // different ball moves the mark there.
+                                        prevMark = mark_ord;
                                         if (mark_ord != -1)
                                         {
                                             SetMark(mark_ord, 0);
                                             UpdateFieldScale(mark_ord, 1);
                                             mark_ord = -1;
                                         }
-                                        if (bb != ord)
+                                        if (prevMark != ord)
                                         {
                                             if (mark_ord != -1)
                                             {
